@@ -1,0 +1,79 @@
+using ManicTime.Office365Calendar.Service;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins.Tags;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers.Dates;
+using Finkit.ManicTime.Shared.Localization;
+using Finkit.ManicTime.Shared.ManicTimeGrammar;
+using Finkit.ManicTime.Shared.Time;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    using LegacyApi;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows.Media.TextFormatting;
+
+    public class ExchangeCalendarActivityFetcher : IActivityFetcher
+    {
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly IPE pe;
+        private readonly GlobalAppSettings globalAppSettings;
+        private readonly Office365Credentials credentials;
+        private readonly Office365CalendarService calendarService;
+
+        public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory,
+                                               Office365Credentials credentials,
+                                               Office365CalendarService office365CalenderService,
+                                               IPE iIpe,
+                                               GlobalAppSettings globalAppSettings)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.credentials = credentials;
+            this.calendarService = office365CalenderService;
+            this.pe = iIpe;
+            this.globalAppSettings = globalAppSettings;
+        }
+
+        public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, DefaultNodeBehavior defaultNodeBehavior)
+        {
+            return DayEnumeratorHelpers.EnumerateByDays(
+                    dayStartShift =>
+                    {
+                        var startDateTime = DateTimeHelpers.LocalDateToLocalDateTime(startDate, dayStartShift);
+                        var endDateTime = DateTimeHelpers.LocalDateToLocalDateTime(endDate + 1, dayStartShift);
+
+                        return FetchFromService(timeline, startDateTime, endDateTime);
+                    });
+        }
+
+        private IEnumerable<Activity> FetchFromService(Timeline timeline, DateTimeOffset startTime, DateTimeOffset endTime)
+        {
+            var activities = new List<Activity>();
+            var events = new Event[]{};
+            foreach (Event calendarEvent in events)
+            {
+                Activity activity = timelineEntityFactory.Create<Activity>(timeline);    
+                activity.StartTime = calendarEvent.Start.DateTime.Value;
+                activity.EndTime = calendarEvent.End.DateTime.Value;
+                activity.Note = calendarEvent.Description;
+                activity.Title = calendarEvent.Subject;
+                Group group = timelineEntityFactory.Create<Group>(timeline);
+                group.Name = calendarEvent.Location.DisplayName;
+                activity.GroupReference.Entity = group;                  
+                activities.Add(activity);
+                
+            }
+
+            return activities.OrderBy(a => a.EndTime);
+        }
+
+    }
+}

@@ -1,0 +1,16 @@
+using JumpList.Automatic;
+using System;
+
+namespace Plugins.CustomTitle;
+
+public class AutomaticDestinationWithTimestamp
+{
+    public AutomaticDestinationWithTimestamp(AutomaticDestination automaticDestination, DateTime timestamp)
+    {
+        AutomaticDestination = automaticDestination;
+        Timestamp = timestamp;
+    }
+
+    public AutomaticDestination AutomaticDestination { get; }
+    public DateTime Timestamp { get; }
+}

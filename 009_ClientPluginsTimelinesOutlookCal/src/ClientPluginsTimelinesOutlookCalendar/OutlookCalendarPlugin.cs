@@ -1,0 +1,48 @@
+using ManicTime;
+using ManicTime.Api;
+using Finkit.ManicTime.Enums;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Locale;
+using Finkit.ManicTime.Plugins.Repositories;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Plugins;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    [Plugin]
+    public class OutlookCalendarPlugin
+    {
+        private const string NameTranslationId = "ManicTime.Plugin.OutlookCalendar.Name";
+        public const string SourceTypeName = "ManicTime/OutlookCalendar";
+        public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+        /// <summary>
+        /// Creates an instance of OutlookCalendarTimeline
+        /// </summary>
+        [TimelineRegistration]
+        private OutlookCalendarTimeline CreateOutlookCalendarTimeline(TimelineType timelineType)
+        {
+            return new OutlookCalendarTimeline(timelineType, OutlookCalendarPlugin.TimelineTypeName, SourceTypeName,
+                a => a.TimelineType.GetDefaultDisplayName());
+        }
+
+        /// <summary>
+        /// Creates an instance of OutlookCalendarSourceTimeline,
+        /// which is a source timeline for categories as timelines.
+        /// </summary>
+        [TimelineRegistration]
+        private OutlookCalendarSourceTimeline CreateOutlookCalendarSourceTimeline(ITranslator translator)
+        {
+            var sourceTimelineType = new TimelineType { Icon = Shared.images.OutlookCalendarIcon, IsUserCreatable = true };
+            sourceTimelineType.GetDefaultDisplayName = () => translator.GetTranslation(NameTranslationId);
+            sourceTimelineType.GetDefaultStaticColor = () => Shared.Colors.OutlookCalendarColor;
+
+            return new OutlookCalendarSourceTimeline(sourceTimelineType,
+                timeline => new SimpleFactory<SingleGroupActivity>(() => new SingleGroupActivity()),
+                new OutlookCalendarSourceGroupingRules(translator.GetTranslation("Timelines.AllCategories"),
+                    translator.GetTranslation("Timelines.OtherCategories"),
+                    translator.GetTranslation("ManicTime.General.NoCategory")));
+        }
+    }
+}
