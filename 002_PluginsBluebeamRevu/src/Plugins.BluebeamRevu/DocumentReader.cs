@@ -1,3 +1,4 @@
+using System.IO;
 internal static class DocumentReader
 {
     public static CachedDocument[] ReadDocuments(BinaryReader reader)

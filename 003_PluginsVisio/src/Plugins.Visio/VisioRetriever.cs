@@ -20,6 +20,20 @@ namespace Plugins.Visio
 
         readonly Dictionary<string, DocumentInfo> _hSocumentCache = new Dictionary<string, DocumentInfo>();
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            var key = application.WindowTitle ?? string.Empty;
+            try
+            {
+                return _hSocumentCache[key] = GetCurrentVisioDocument();
+            }
+            catch (COMException ex)
+            {
+                // Visio busy with a call: answer from the cache; otherwise it is not running
+                return (uint)ex.ErrorCode == RpcCallErrorCode ? _hSocumentCache.GetValueOrDefault(key) : null;
+            }
+        }
+
         private DocumentInfo GetCurrentVisioDocument()
         {
             dynamic visio = null;

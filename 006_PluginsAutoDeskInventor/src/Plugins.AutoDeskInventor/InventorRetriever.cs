@@ -35,6 +35,21 @@ public class InventorRetriever : DocumentRetreiverBase
     protected override bool CheckForProcess(ApplicationInfo application) => string.Equals(application.ProcessName, "Inventor", StringComparison.InvariantCultureIgnoreCase);
 
     /// <summary>
+    /// Gets the document information, from the cache while Inventor is busy with a call.
+    /// </summary>
+    protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+    {
+        try
+        {
+            return documentCache[application.ProcessName] = RetrieveSingleDocumentInternal();
+        }
+        catch (COMException ex)
+        {
+            return (uint)ex.ErrorCode == ComErrorCode ? documentCache.GetValueOrDefault(application.ProcessName) : null;
+        }
+    }
+
+    /// <summary>
     /// Retrieves the single document internal.
     /// </summary>
     /// <returns>
