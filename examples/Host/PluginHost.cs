@@ -3,20 +3,36 @@
 using System.Reflection;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Host;
 
 public sealed class PluginHost : IDisposable
 {
     private readonly IContainer _container;
+    private readonly PluginContext _context;
+    private readonly List<object> _plugins;
 
+    /// <param name="settingsFile">JSON: the GlobalAppSettings values, with DataDir and ContentDir.</param>
     public PluginHost(string settingsFile = null)
     {
+        var settings = settingsFile == null ? new JObject() : JObject.Parse(File.ReadAllText(settingsFile));
+        var dataDir = (string)settings["DataDir"] ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ManicTime");
+        settings["DataDir"] = dataDir;
+        _context = new PluginContext
+        {
+            AssemblyDir = Path.GetDirectoryName(typeof(PluginHost).Assembly.Location),
+            ContentDir = (string)settings["ContentDir"] ?? Path.Combine(dataDir, "Plugins", "Content")
+        };
+
         var types = PluginTypes();
         var services = new ServiceCollection();
         foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
@@ -24,7 +40,12 @@ public sealed class PluginHost : IDisposable
 
         var builder = new ContainerBuilder();
         builder.Populate(services);
+        builder.RegisterInstance(new GlobalAppSettings(settings));
+        var pluginTypes = types.Where(t => t.GetCustomAttribute<PluginAttribute>() != null).ToArray();
+        foreach (var type in pluginTypes)
+            builder.RegisterType(type).SingleInstance();
         _container = builder.Build();
+        _plugins = pluginTypes.Select(_container.Resolve).ToList();
     }
 
     public string Execute(string line)
@@ -76,7 +97,8 @@ public sealed class PluginHost : IDisposable
 
     private object CreateConfigurator(Type type)
     {
-        return Activator.CreateInstance(type);
+        var parameters = type.GetConstructors()[0].GetParameters();
+        return parameters.Length == 0 ? Activator.CreateInstance(type) : Activator.CreateInstance(type, _context);
     }
 
     private static Type[] PluginTypes()
