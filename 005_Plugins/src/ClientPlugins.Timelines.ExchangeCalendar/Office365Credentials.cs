@@ -8,6 +8,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         internal DateTimeOffset ValidUntilUtc { get; private set; }
         internal string AccessToken { get; private set; }
+        internal string Login { get; private set; }
         internal string Email { get; private set; }
         internal byte[] SerializedTokenCache { get; private set; }
         internal string SerializedTokenCacheFormat { get; private set; }

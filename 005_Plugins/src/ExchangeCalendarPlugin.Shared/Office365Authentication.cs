@@ -5,7 +5,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     using System.Threading;
     using System.Threading.Tasks;
 
-    using Oblatix.ManicTime.Shared.Logging;
+    using Finkit.ManicTime.Shared.Logging;
 
     using Microsoft.Identity.Client;
 
