@@ -3,6 +3,13 @@
 using System.Reflection;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -20,6 +27,7 @@ public sealed class PluginHost : IDisposable
     private readonly IContainer _container;
     private readonly PluginContext _context;
     private readonly List<object> _plugins;
+    private readonly PluginRegistry _registry = new();
 
     /// <param name="settingsFile">JSON: the GlobalAppSettings values, with DataDir and ContentDir.</param>
     public PluginHost(string settingsFile = null)
@@ -30,7 +38,8 @@ public sealed class PluginHost : IDisposable
         _context = new PluginContext
         {
             AssemblyDir = Path.GetDirectoryName(typeof(PluginHost).Assembly.Location),
-            ContentDir = (string)settings["ContentDir"] ?? Path.Combine(dataDir, "Plugins", "Content")
+            ContentDir = (string)settings["ContentDir"] ?? Path.Combine(dataDir, "Plugins", "Content"),
+            Spec = new PluginSpec()
         };
 
         var types = PluginTypes();
@@ -41,11 +50,18 @@ public sealed class PluginHost : IDisposable
         var builder = new ContainerBuilder();
         builder.Populate(services);
         builder.RegisterInstance(new GlobalAppSettings(settings));
+        builder.RegisterInstance(_context);
+        builder.RegisterInstance(_registry).AsSelf().AsImplementedInterfaces();
+        builder.RegisterType<Translator>().As<ITranslator>().SingleInstance();
+        builder.RegisterType<PasswordEncryption>().As<IPE>().SingleInstance();
+        builder.RegisterType<TimelinesMessageClient>().SingleInstance();
         var pluginTypes = types.Where(t => t.GetCustomAttribute<PluginAttribute>() != null).ToArray();
         foreach (var type in pluginTypes)
             builder.RegisterType(type).SingleInstance();
         _container = builder.Build();
         _plugins = pluginTypes.Select(_container.Resolve).ToList();
+        foreach (var plugin in _plugins)
+            RegisterTimelineMethods(plugin);
     }
 
     public string Execute(string line)
@@ -58,12 +74,71 @@ public sealed class PluginHost : IDisposable
             {
                 "document" => Document(JsonConvert.DeserializeObject<ApplicationInfo>(argument)),
                 "status" => Status(JsonConvert.DeserializeObject<ActiveProcess>(argument)),
+                "dayview" => DayView(argument.Split(' ')),
+                "fetch" => Fetch(argument.Split(' ')),
                 _ => "unknown command: " + parts[0]
             };
         }
         catch (Exception ex)
         {
-            return "error: " + ex.Message;
+            return "error: " + ErrorMessage(ex);
+        }
+    }
+
+    /// <summary>dayview timeline.json from to: the activities of the timeline's day view loader.</summary>
+    private string DayView(string[] arguments)
+    {
+        var timeline = ReadTimeline(arguments[0]);
+        var loader = _registry.GetDayViewLoader(timeline.TypeName) ?? throw new ArgumentException("No day view loader for " + timeline.TypeName);
+        var loaded = new TaskCompletionSource<string>();
+        loader.BeginLoad(new Dictionary<Timeline, object> { [timeline] = timeline.Timestamp }, DateTime.Parse(arguments[1]), DateTime.Parse(arguments[2]),
+            (results, exception) =>
+            {
+                var error = exception ?? results.GetValueOrDefault(timeline)?.Error;
+                loaded.TrySetResult(error != null ? "error: " + ErrorMessage(error) : Print(results[timeline].Activities));
+            });
+        return loaded.Task.Result;
+    }
+
+    /// <summary>fetch timeline.json startDate endDate: the activities of the timeline's activity fetcher.</summary>
+    private string Fetch(string[] arguments)
+    {
+        var timeline = ReadTimeline(arguments[0]);
+        var fetcher = _registry.GetActivityFetcher(timeline.TypeName) ?? throw new ArgumentException("No activity fetcher for " + timeline.TypeName);
+        return Print(fetcher.Enumerate(timeline, DateOnly.Parse(arguments[1]).DayNumber, DateOnly.Parse(arguments[2]).DayNumber, null, DefaultNodeBehavior.Collapsed));
+    }
+
+    /// <summary>A timeline file: {TimelineType, TimelineKey, DisplayName, Properties: {name: value}}.</summary>
+    private Timeline ReadTimeline(string file)
+    {
+        var json = JObject.Parse(File.ReadAllText(file));
+        var timeline = _registry.Create((string)json["TimelineType"], (string)json["DisplayName"]);
+        timeline.TimelineKey = (string)json["TimelineKey"];
+        foreach (var property in (JObject)json["Properties"] ?? new JObject())
+            timeline.Properties[property.Key] = property.Value is JValue value ? value.Value : property.Value;
+        return timeline;
+    }
+
+    private static string Print(IEnumerable<Activity> activities)
+    {
+        var lines = activities.Select(a => $"{a.StartTime:yyyy-MM-dd HH:mm} {a.EndTime:yyyy-MM-dd HH:mm} {a.DisplayName} | {a.Group?.DisplayName} #{a.Group?.Color & 0xFFFFFF:X6}").ToList();
+        return lines.Count == 0 ? "no activities" : string.Join(Environment.NewLine, lines);
+    }
+
+    private static string ErrorMessage(Exception exception) => ((exception as AggregateException)?.GetBaseException() ?? exception).Message;
+
+    /// <summary>Registers the timeline factory of each [TimelineRegistration] method of a plug-in, by the type name of the timeline it creates.</summary>
+    private void RegisterTimelineMethods(object plugin)
+    {
+        var methods = plugin.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(m => m.GetCustomAttribute<TimelineRegistrationAttribute>() != null);
+        foreach (var method in methods)
+        {
+            var timelineType = new TimelineType();
+            Timeline Create() => (Timeline)method.Invoke(plugin, method.GetParameters()
+                .Select(p => p.ParameterType == typeof(TimelineType) ? timelineType : _container.Resolve(p.ParameterType)).ToArray());
+            timelineType.Name = Create().TypeName;
+            _registry.RegisterTimelineFactory(timelineType.Name, Create);
         }
     }
 

@@ -15,9 +15,15 @@ namespace Finkit.ManicTime.Shared.AppSettings
         public GlobalAppSettings(JObject values)
         {
             _snapshot = new Snapshot(values);
+            Current = this;
         }
 
+        /// <summary>The settings of the host, for its static helpers.</summary>
+        internal static GlobalAppSettings Current { get; private set; }
+
         public IGlobalAppSettingsSnapshot GetSnapshot() => _snapshot;
+
+        public IGlobalAppSettingsSnapshot GetSnapshot(string userName, bool refresh) => _snapshot;
 
         /// <summary>Calls the action on each change; the settings file is read once, so it does not change.</summary>
         public IDisposable SafeSubscribe(Action<IGlobalAppSettingsSnapshot> onChange) => new Subscription();
@@ -61,5 +67,11 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
     {
         public string AssemblyDir { get; set; }
         public string ContentDir { get; set; }
+        public PluginSpec Spec { get; set; }
+    }
+
+    /// <summary>Describes the plug-in whose context it is.</summary>
+    public class PluginSpec
+    {
     }
 }
