@@ -1,10 +1,5 @@
-using ManicTime;
-using ManicTime.Api;
-using Finkit.ManicTime.Enums;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Plugins.Locale;
-using Finkit.ManicTime.Plugins.Repositories;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Plugins;
 
@@ -16,6 +11,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         private const string NameTranslationId = "ManicTime.Plugin.OutlookCalendar.Name";
         public const string SourceTypeName = "ManicTime/OutlookCalendar";
         public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+        public OutlookCalendarPlugin(ISourceTypeRegistry sourceTypeRegistry, OutlookCalendarDayViewLoader loader, OutlookCalendarActivityFetcher outlookCalendarActivityFetcher)
+        {
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, loader);
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, outlookCalendarActivityFetcher);
+        }
 
         /// <summary>
         /// Creates an instance of OutlookCalendarTimeline

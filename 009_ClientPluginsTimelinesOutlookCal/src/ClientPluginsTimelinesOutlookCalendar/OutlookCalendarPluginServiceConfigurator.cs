@@ -1,7 +1,4 @@
-using Finkit.ManicTime.Enums;
-using Finkit.ManicTime.Models.OutlookCalendar;
 using ManicTime;
-using ManicTime.Api;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClientPlugins.Timelines.OutlookCalendar;

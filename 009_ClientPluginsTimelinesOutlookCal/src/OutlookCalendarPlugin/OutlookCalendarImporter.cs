@@ -1,8 +1,6 @@
-using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Win32.COM;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
-using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
@@ -58,7 +56,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                     //Outlook is not running
                     ApplicationLog.WriteError(comNotStartupEx);
-                    Type outlookType = Type.GetTypeFromProgID("Outlook.Application");
+                    Type outlookType = Type.GetTypeFromProgID("Outlook.Application", true);
                     _outlook = Activator.CreateInstance(outlookType);
                 }
 

@@ -1,0 +1,49 @@
+using ClientPlugins.Timelines.OutlookCalendar;
+using Finkit.ManicTime.Plugins.Groups;
+using Host;
+using Xunit;
+
+namespace Plugins.Tests;
+
+public class OutlookCalendarTests
+{
+    [Theory]
+    [InlineData(null, "Calendar")]
+    [InlineData("", "Calendar")]
+    [InlineData("Work; Travel", "Work")]
+    [InlineData("Holiday", "Calendar")]
+    public void Appointment_goes_to_its_first_known_category_or_the_calendar(string categories, string expected)
+    {
+        var groups = new OutlookGroups { new Group { DisplayName = "Travel" }, new Group { DisplayName = "Work" } };
+        groups.SetDefaultGroup(new Group { DisplayName = "Calendar" });
+
+        Assert.Equal(expected, groups.GetGroup(categories).DisplayName);
+    }
+
+    [Theory]
+    [InlineData(1, "E74856")]
+    [InlineData(13, "C4C4C4")]
+    [InlineData(25, "791C58")]
+    [InlineData(26, null)]
+    [InlineData(-1, null)]
+    public void Outlook_category_colour_maps_to_a_colour(int outlookColor, string expected)
+    {
+        if (expected == null)
+            Assert.Throws<ArgumentOutOfRangeException>(() => OutlookGroups.MapOutlookColorToColor(outlookColor));
+        else
+            Assert.Equal(unchecked((int)0xFF000000) | Convert.ToInt32(expected, 16), OutlookGroups.MapOutlookColorToColor(outlookColor));
+    }
+
+    [Fact]
+    public void Day_view_and_fetch_end_in_the_error_that_Outlook_is_not_available()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var timeline = Path.Combine(dir, "timeline.json");
+        File.WriteAllText(timeline, "{\"TimelineType\":\"ManicTime/OutlookCalendar\",\"Properties\":{\"OutlookCalendars\":[{\"Name\":\"Calendar\"}]}}");
+        File.WriteAllText(Path.Combine(dir, "settings.json"), $"{{\"DataDir\":\"{dir}\"}}");
+        using var host = new PluginHost(Path.Combine(dir, "settings.json"));
+
+        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"dayview {timeline} 2025-03-10 2025-03-11"));
+        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"fetch {timeline} 2025-03-10 2025-03-10"));
+    }
+}
