@@ -111,7 +111,7 @@ public sealed class PluginHost : IDisposable
     /// <summary>A timeline file: {TimelineType, TimelineKey, DisplayName, Properties: {name: value}}.</summary>
     private Timeline ReadTimeline(string file)
     {
-        var json = JObject.Parse(File.ReadAllText(file));
+        var json = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(file), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         var timeline = _registry.Create((string)json["TimelineType"], (string)json["DisplayName"]);
         timeline.TimelineKey = (string)json["TimelineKey"];
         foreach (var property in (JObject)json["Properties"] ?? new JObject())

@@ -34,7 +34,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public async Task AuthenticateAsync(CancellationToken cancellationToken)
         {
             var publicClientApplication = PublicClientApplicationBuilder.Create(AuthenticationConstants.ClientId)
-                .WithAuthority(AadAuthorityAudience.AzureAdAndPersonalMicrosoftAccount, withTenantId: true)
+                .WithAuthority(AadAuthorityAudience.AzureAdAndPersonalMicrosoftAccount)
                 .WithRedirectUri(AuthenticationConstants.ReplyUri)
                 .Build();
             publicClientApplication.UserTokenCache!.SetAfterAccess(this.OnAfterAccess);

@@ -11,12 +11,11 @@ namespace ManicTime.Office365Calendar
 {
     public class DataAccessApi
     {
-        private static readonly HttpClient httpClient = new HttpClient
-        {
-            BaseAddress = new Uri(Environment.GetEnvironmentVariable("MICROSOFT_GRAPH_URL") is { Length: > 0 } address
-                ? address
-                : "https://graph.microsoft.com/v1.0/")
-        };
+        private static readonly HttpClient httpClient = new HttpClient();
+
+        private static Uri BaseAddress => new Uri(Environment.GetEnvironmentVariable("MICROSOFT_GRAPH_URL") is { Length: > 0 } address
+            ? address
+            : "https://graph.microsoft.com/v1.0/");
 
         public async Task<CalendarItem[]> GetCalendarItems(string accessToken, DateTime from, DateTime to)
         {
@@ -44,7 +43,7 @@ namespace ManicTime.Office365Calendar
 
         private static async Task<JObject> Get(string accessToken, string address)
         {
-            using var request = new HttpRequestMessage(HttpMethod.Get, address);
+            using var request = new HttpRequestMessage(HttpMethod.Get, new Uri(BaseAddress, address));
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
             using var response = await httpClient.SendAsync(request).ConfigureAwait(false);
             var body = JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false));

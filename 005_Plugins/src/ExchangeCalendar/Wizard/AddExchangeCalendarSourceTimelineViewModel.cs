@@ -6,7 +6,6 @@ using Finkit.ManicTime.Common.Core;
 using System.Threading.Tasks;
 using System;
 using System.Windows;
-using ManicTime.Office365Calendar.Prompt;
 using Finkit.ManicTime.Common.Localization;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins;

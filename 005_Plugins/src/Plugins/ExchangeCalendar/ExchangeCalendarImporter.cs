@@ -4,12 +4,10 @@ using System.Linq;
 using Exchange365WS;
 using Finkit.ManicTime.Common;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
-using Finkit.ManicTime.Client.Plugins.Generic;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Shared.Helpers;
 using Groups = Finkit.ManicTime.Plugins.Groups;
-using Category = Finkit.ManicTime.Plugins.Groups.Category;
 using Finkit.ManicTime.Shared.Reporting.ActivityReport;
 using ManicTime.Office365Calendar;
 using ManicTime.Office365Calendar.Models;
@@ -111,6 +109,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			foreach (CalendarItemType item in calendarItems)
 			{
 				if (item.IsAllDayEvent && item.Start.ToLocalTime() != from.GetShiftedTime(dayStartShift))
+					continue;
+				if (!item.IsAllDayEvent && (item.End.ToLocalTime() <= from || item.Start.ToLocalTime() >= to))
 					continue;
 
 				var newEvent = getNewActivity();

@@ -1,8 +1,6 @@
 using System;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
-using Finkit.ManicTime.Client.Plugins.ApplicationEntryPoint;
-using Finkit.ManicTime.Client.Templates;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;

@@ -1,16 +1,13 @@
-using ManicTime.Office365Calendar.Service;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Plugins.Tags;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers.Dates;
-using Finkit.ManicTime.Shared.Localization;
-using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Finkit.ManicTime.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -57,20 +54,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private IEnumerable<Activity> FetchFromService(Timeline timeline, DateTimeOffset startTime, DateTimeOffset endTime)
         {
             var activities = new List<Activity>();
-            var events = new Event[]{};
-            foreach (Event calendarEvent in events)
-            {
-                Activity activity = timelineEntityFactory.Create<Activity>(timeline);    
-                activity.StartTime = calendarEvent.Start.DateTime.Value;
-                activity.EndTime = calendarEvent.End.DateTime.Value;
-                activity.Note = calendarEvent.Description;
-                activity.Title = calendarEvent.Subject;
-                Group group = timelineEntityFactory.Create<Group>(timeline);
-                group.Name = calendarEvent.Location.DisplayName;
-                activity.GroupReference.Entity = group;                  
-                activities.Add(activity);
-                
-            }
+            var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            var dayStartShift = (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift();
+            for (var day = startTime.DateTime; day < endTime.DateTime; day = day.AddDays(1))
+                activities.AddRange(ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => timelineEntityFactory.Create<Group>(timeline),
+                    () => timelineEntityFactory.Create<Activity>(timeline), day, day.AddDays(1), calendarService, pe.Decrypt, dayStartShift));
 
             return activities.OrderBy(a => a.EndTime);
         }

@@ -1,17 +1,14 @@
-using Finkit.ManicTime.Client.Groups;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
-using ManicTime.Office365Calendar.Service;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers.Dates;
-using Finkit.ManicTime.Shared.ManicTimeGrammar;
-using Finkit.ManicTime.Shared.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,10 +54,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     var timelines = timelinesWithTimestamps.Keys.ToList();                  
 
-                    var activities = new Activity[] { };
-
                     foreach (Timeline timeline in timelines)
                     {
+                        var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+                        if (exchangeTimeline.AccessToken != null)
+                            credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+                        var activities = ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => timelineEntityFactory.Create<Group>(timeline),
+                            () => timelineEntityFactory.Create<Activity>(timeline), fromLocalTime, toLocalTime, calendarService, pe.Decrypt,
+                            (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift());
                         results[timeline] = new DayViewLoadResult(
                             activities,
                             new Finkit.ManicTime.Plugins.Folders.Folder[0],
