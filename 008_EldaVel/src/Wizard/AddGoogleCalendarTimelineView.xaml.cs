@@ -1,5 +1,3 @@
-using System.Windows.Controls;
-using Finkit.ManicTime.Client.Main.ManicTimeObjects.Timelines;
 using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard

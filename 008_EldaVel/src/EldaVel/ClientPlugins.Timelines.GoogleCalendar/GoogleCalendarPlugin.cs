@@ -1,9 +1,7 @@
 using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Client.Views.DayView.Resources;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Shared.Plugins;
-using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Timelines;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,7 +18,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             IClientCore clientCore,
             GoogleCalendarService googleCalendarService,
             GoogleCalendarImporter googleCalendarImporter,
-            IDayViewControlFactory dayViewControlFactory
+            IDayViewControlFactory dayViewControlFactory,
+            ISourceTypeRegistry sourceTypeRegistry,
+            GoogleCalendarActivityFetcher googleCalendarActivityFetcher
             )
         {
             TimelineType timelineType = null;
@@ -49,6 +49,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             clientCore.Services.AddSingleton<ITimelineType>(timelineType);
             dayViewControlFactory.RegisterTimelineDayViewLoader(timelineType, (_, collection) => collection.AddSingleton<IDayViewLoader>(
                 new GoogleCalendarDayViewLoader(collection.BuildServiceProvider().GetService<ITimelineEntityFactory>(), googleCalendarImporter)));
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, googleCalendarActivityFetcher);
         }
     }
 }

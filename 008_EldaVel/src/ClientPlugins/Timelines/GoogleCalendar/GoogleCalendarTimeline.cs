@@ -1,5 +1,4 @@
 using System;
-using Finkit.ManicTime.Client.Main.Types;
 using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
