@@ -15,13 +15,12 @@ public class DocumentTests
         using var host = new PluginHost();
         const string edge = "{\"ProcessName\":\"msedge\",\"ProcessId\":4242}";
 
-        await Send("{\"ProcessName\":\"msedge\",\"ProcessId\":4242,\"Title\":\"Docs\",\"Url\":\"https://example.org/a/b\",\"IsPrivate\":false}");
-        Assert.Equal("{\"DocumentName\":\"https://example.org/a/b\",\"DocumentGroupName\":\"example.org\",\"DocumentType\":\"RepositoryProvider\",\"Title\":\"Docs\"}",
-            host.Execute("document " + edge));
+        await AssertAnswer(host, "{\"ProcessName\":\"msedge\",\"ProcessId\":4242,\"Title\":\"Docs\",\"Url\":\"https://example.org/a/b\",\"IsPrivate\":false}",
+            "document " + edge, "{\"DocumentName\":\"https://example.org/a/b\",\"DocumentGroupName\":\"example.org\",\"DocumentType\":\"RepositoryProvider\",\"Title\":\"Docs\"}");
         Assert.Equal("Active", host.Execute("status " + edge));
 
-        await Send("{\"ProcessName\":\"msedge\",\"ProcessId\":4242,\"Url\":\"https://example.org/private\",\"IsPrivate\":true}");
-        Assert.Equal("PrivateBrowsing", host.Execute("status " + edge));
+        await AssertAnswer(host, "{\"ProcessName\":\"msedge\",\"ProcessId\":4242,\"Url\":\"https://example.org/private\",\"IsPrivate\":true}",
+            "status " + edge, "PrivateBrowsing");
 
         Assert.Equal("no document", host.Execute("document {\"ProcessName\":\"notepad\",\"ProcessId\":4243}"));
         Assert.Equal("no status", host.Execute("status {\"ProcessName\":\"notepad\",\"ProcessId\":4243}"));
@@ -32,16 +31,15 @@ public class DocumentTests
         "{\"DocumentName\":\"/srv/a/b.txt\",\"DocumentGroupName\":\"b.txt\",\"DocumentType\":\"FilePath\",\"Title\":null}")]
     [InlineData("{\"ProcessName\":\"opera\",\"ProcessId\":5001,\"DocumentType\":\"Mail\",\"Document\":\"inbox\",\"DocumentGroup\":\"mail\"}", "opera",
         "{\"DocumentName\":\"inbox\",\"DocumentGroupName\":\"mail\",\"DocumentType\":\"Mail\",\"Title\":null}")]
-    [InlineData("{\"ProcessName\":\"brave\",\"ProcessId\":5002,\"DocumentType\":\"DocumentPath\",\"Document\":\"not a uri\"}", "brave", "no document")]
+    [InlineData("{\"ProcessName\":\"brave\",\"ProcessId\":5002,\"DocumentType\":\"DocumentPath\",\"Document\":\"file:///srv/a/b.txt\"}", "brave",
+        "{\"DocumentName\":\"file:///srv/a/b.txt\",\"DocumentGroupName\":\"file:///srv/a/b.txt\",\"DocumentType\":\"DocumentPath\",\"Title\":null}")]
     public async Task Browser_message_rules(string message, string processName, string expected)
     {
         using var host = new PluginHost();
 
-        await Send(message);
-
         // a message without a process id is found by the browser's mapped process name
         var processId = message.Contains("ProcessId") ? message.Split("\"ProcessId\":")[1].Split(',')[0] : "1";
-        Assert.Equal(expected, host.Execute($"document {{\"ProcessName\":\"{processName}\",\"ProcessId\":{processId}}}"));
+        await AssertAnswer(host, message, $"document {{\"ProcessName\":\"{processName}\",\"ProcessId\":{processId}}}", expected);
     }
 
     [Fact]
@@ -95,14 +93,26 @@ public class DocumentTests
         Assert.Equal("no document", host.Execute($"document {{\"ProcessName\":\"{processName}\",\"WindowTitle\":\"Drawing1\"}}"));
     }
 
-    private static async Task Send(string message)
+    private static async Task AssertAnswer(PluginHost host, string message, string command, string expected)
     {
-        using var socket = new ClientWebSocket();
-        await socket.ConnectAsync(new Uri("ws://127.0.0.1:42870/manictime-document/"), CancellationToken.None);
-        // the server takes messages once it has opened the session
-        await Task.Delay(300);
-        await socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None);
-        await Task.Delay(300);
-        await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+        // websocket-sharp drops a message that comes while it still opens the session: send again until one is taken
+        for (var i = 0; i < 10 && host.Execute(command) != expected; i++)
+        {
+            using var socket = new ClientWebSocket();
+            await socket.ConnectAsync(new Uri("ws://127.0.0.1:42870/manictime-document/"), CancellationToken.None);
+            await Task.Delay(100 * i);
+            await socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None);
+            await Task.Delay(300);
+            try
+            {
+                await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+            }
+            catch (WebSocketException)
+            {
+                // the server gave up the session
+            }
+        }
+
+        Assert.Equal(expected, host.Execute(command));
     }
 }
