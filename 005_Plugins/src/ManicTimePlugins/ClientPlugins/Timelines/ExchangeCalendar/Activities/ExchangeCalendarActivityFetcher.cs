@@ -6,7 +6,6 @@ using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers.Dates;
 using Finkit.ManicTime.Shared.Time;
 
@@ -47,17 +46,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         var startDateTime = DateTimeHelpers.LocalDateToLocalDateTime(startDate, dayStartShift);
                         var endDateTime = DateTimeHelpers.LocalDateToLocalDateTime(endDate + 1, dayStartShift);
 
-                        return FetchFromService(timeline, startDateTime, endDateTime);
+                        return FetchFromService(timeline, startDateTime, endDateTime, dayStartShift);
                     });
         }
 
-        private IEnumerable<Activity> FetchFromService(Timeline timeline, DateTimeOffset startTime, DateTimeOffset endTime)
+        private IEnumerable<Activity> FetchFromService(Timeline timeline, DateTimeOffset startTime, DateTimeOffset endTime, TimeSpan dayStartShift)
         {
             var activities = new List<Activity>();
             var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
             if (exchangeTimeline.AccessToken != null)
                 credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
-            var dayStartShift = (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift();
             for (var day = startTime.DateTime; day < endTime.DateTime; day = day.AddDays(1))
                 activities.AddRange(ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => timelineEntityFactory.Create<Group>(timeline),
                     () => timelineEntityFactory.Create<Activity>(timeline), day, day.AddDays(1), calendarService, pe.Decrypt, dayStartShift));
