@@ -43,7 +43,7 @@ public class OutlookCalendarTests
         File.WriteAllText(Path.Combine(dir, "settings.json"), $"{{\"DataDir\":\"{dir}\"}}");
         using var host = new PluginHost(Path.Combine(dir, "settings.json"));
 
-        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"dayview {timeline} 2025-03-10 2025-03-11"));
-        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"fetch {timeline} 2025-03-10 2025-03-10"));
+        Assert.Equal("error: Value cannot be null. (Parameter 'type')", host.Execute($"dayview {timeline} 2025-03-10 2025-03-11"));
+        Assert.Equal("error: Value cannot be null. (Parameter 'type')", host.Execute($"fetch {timeline} 2025-03-10 2025-03-10"));
     }
 }

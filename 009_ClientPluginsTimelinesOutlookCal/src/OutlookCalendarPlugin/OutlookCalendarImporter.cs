@@ -56,17 +56,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                     //Outlook is not running
                     ApplicationLog.WriteError(comNotStartupEx);
-                    Type outlookType = Type.GetTypeFromProgID("Outlook.Application", true);
+                    Type outlookType = Type.GetTypeFromProgID("Outlook.Application");
                     _outlook = Activator.CreateInstance(outlookType);
                 }
 
-                object _items = _outlook.GetType().InvokeMember("Reminders", System.Reflection.BindingFlags.GetProperty, null, _outlook, new object[] { });
+                object _items = _outlook.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, _outlook, new object[] { });
 
                 List<Activity> events = new List<Activity>();
 
                 OutlookGroups groups = new OutlookGroups();
 
-                object _account = _outlook.GetType().InvokeMember("Session", System.Reflection.BindingFlags.InvokeMethod, null, _outlook, new object[] { "" });
+                object _account = _outlook.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null, _outlook, new object[] { "MAPI" });
 
                 try
                 {
@@ -75,9 +75,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     foreach (var category in outlookCategories)
                     {
                         Group categoryGroup = getNewGroup();
-                        categoryGroup.Color = OutlookGroups.MapOutlookColorToColor((Int32)category.GetType().InvokeMember("AccountColor", System.Reflection.BindingFlags.GetProperty, null, category, new object[] { }));
+                        categoryGroup.Color = OutlookGroups.MapOutlookColorToColor((Int32)category.GetType().InvokeMember("Color", System.Reflection.BindingFlags.GetProperty, null, category, new object[] { }));
 
-                        var categoryName = category.GetType().InvokeMember("AccountName", System.Reflection.BindingFlags.GetProperty, null, category, new object[] { }).ToString();
+                        var categoryName = category.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, category, new object[] { }).ToString();
                         categoryGroup.DisplayName = categoryName;
                         categoryGroup.SourceId = categoryName;
                         categoryGroup.DisplayKey = categoryGroup.DisplayName;
@@ -93,7 +93,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 //Restrict items to include using a Restrict string that can be found here
                 //http://msdn.microsoft.com/en-us/library/bb146927(office.12).aspx
                 string itemsFilter =
-                    "([ReminderTime] >= '" + to.ToString("g") + "' And [ReminderTime] <= '"
+                    "([Start] <= '" + to.ToString("g") + "' And [End] >= '"
                     + from.ToString("g") + "')";
 
                 foreach (OutlookCalendar outlookCalendar in outlookCalendars)
@@ -208,7 +208,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         }
                         Marshal.ReleaseComObject(_startAppointment);
 
-                        _startAppointment = _restrictedItems.GetType().InvokeMember("Find", System.Reflection.BindingFlags.InvokeMethod, null, _restrictedItems, new object[] { });
+                        _startAppointment = _restrictedItems.GetType().InvokeMember("GetNext", System.Reflection.BindingFlags.InvokeMethod, null, _restrictedItems, new object[] { });
                     }
                     Marshal.ReleaseComObject(_calItems);
                     Marshal.ReleaseComObject(_calFolder);
