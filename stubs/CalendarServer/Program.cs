@@ -92,7 +92,9 @@ app.MapPost("/ews/Exchange.asmx", async (HttpRequest request) =>
     XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
     XNamespace types = "http://schemas.microsoft.com/exchange/services/2006/types";
     XNamespace messages = "http://schemas.microsoft.com/exchange/services/2006/messages";
-    var view = XDocument.Parse(await new StreamReader(request.Body).ReadToEndAsync()).Descendants(messages + "CalendarView").FirstOrDefault();
+    var body = XDocument.Parse(await new StreamReader(request.Body).ReadToEndAsync());
+    var view = body.Descendants(messages + "CalendarView").FirstOrDefault();
+    var idOnly = body.Descendants(types + "BaseShape").FirstOrDefault()?.Value == "IdOnly";
     var from = ParseInstant((string)view?.Attribute("StartDate"));
     var to = ParseInstant((string)view?.Attribute("EndDate"));
     if (from == null || to == null)
@@ -110,13 +112,13 @@ app.MapPost("/ews/Exchange.asmx", async (HttpRequest request) =>
                 new XElement(messages + "RootFolder",
                     new XAttribute("TotalItemsInView", items.Count), new XAttribute("IncludesLastItemInRange", items.Count <= max),
                     new XElement(types + "Items", items.Take(max).Select(item => new XElement(types + "CalendarItem",
-                        new XElement(types + "ItemId", new XAttribute("Id", (string)item["id"])),
+                        new XElement(types + "ItemId", new XAttribute("Id", (string)item["id"])), idOnly ? null : new[] {
                         new XElement(types + "Subject", (string)item["subject"]),
                         new XElement(types + "Categories", (item["categories"]?.AsArray() ?? new JsonArray()).Select(category => new XElement(types + "String", (string)category))),
                         new XElement(types + "Start", MicrosoftUtc(item, "start").ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture)),
                         new XElement(types + "End", MicrosoftUtc(item, "end").ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture)),
                         new XElement(types + "IsAllDayEvent", (bool?)item["isAllDay"] == true ? "true" : "false"),
-                        new XElement(types + "Location", (string)item["location"] ?? ""))))))))));
+                        new XElement(types + "Location", (string)item["location"] ?? "") })))))))));
     return Results.Text(new XDocument(response).ToString(), "text/xml; charset=utf-8");
 });
 

@@ -193,7 +193,7 @@ namespace Exchange365WS
 
     public enum ItemQueryTraversalType { Shallow }
 
-    public enum DefaultShapeNamesType { IdOnly }
+    public enum DefaultShapeNamesType { IdOnly, AllProperties }
 
     public enum DateTimePrecisionType { Seconds }
 

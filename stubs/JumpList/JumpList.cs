@@ -20,10 +20,10 @@ namespace JumpList
             var entries = new List<AutoDestList>();
             for (var i = 0; i < count; i++)
             {
-                // entry: checksum, four object ids, host name, entry number, access count, access time (at 0x60), pin status,
+                // entry: checksum, four object ids, host name, entry number, access count (float, at 0x60), access time (at 0x64), pin status,
                 // since version 2 more counters; then the path length in characters and the path in UTF-16
                 var fixedPart = reader.ReadBytes(version > 1 ? 0x80 : 0x70);
-                var lastModified = DateTimeOffset.FromFileTime(BitConverter.ToInt64(fixedPart, 0x60));
+                var lastModified = DateTimeOffset.FromFileTime(BitConverter.ToInt64(fixedPart, 0x64));
                 var entryPath = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
                 if (version > 1)
                     reader.ReadInt32();

@@ -127,9 +127,9 @@ public class CustomTitleTests
         writer.Write(new byte[24]);
         foreach (var (path, time) in entries)
         {
-            writer.Write(new byte[0x60]);
+            writer.Write(new byte[0x64]);
             writer.Write(time.ToFileTime());
-            writer.Write(new byte[0x18]);
+            writer.Write(new byte[0x14]);
             writer.Write((ushort)path.Length);
             writer.Write(Encoding.Unicode.GetBytes(path));
             writer.Write(0);

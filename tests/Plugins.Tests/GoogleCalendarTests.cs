@@ -14,13 +14,13 @@ public class GoogleCalendarTests
           { "id": "work", "summary": "Work", "colorId": "9", "backgroundColor": "#7986cb", "events": [
             { "id": "p1", "summary": "Planning", "location": "HQ", "start": { "dateTime": "2026-12-10T10:00:00Z" }, "end": { "dateTime": "2026-12-10T11:00:00Z" } },
             { "id": "o1", "summary": "Offsite", "start": { "date": "2026-12-10" }, "end": { "date": "2026-12-11" } } ] },
-          { "id": "home", "summary": "Home", "backgroundColor": "#ff887c", "events": [
+          { "id": "home", "summary": "Home", "colorId": "9", "backgroundColor": "#00aa00", "events": [
             { "id": "d1", "summary": "Dentist", "start": { "dateTime": "2026-12-10T16:00:00Z" }, "end": { "dateTime": "2026-12-10T16:30:00Z" } } ] } ] } }
         """.Replace("Z\"", new DateTime(2026, 12, 10, 12, 0, 0, DateTimeKind.Local).ToString("zzz") + "\"");
 
     private const string Offsite = "2026-12-10 00:00 2026-12-11 00:00 Offsite | Work #7986CB";
     private const string Planning = "2026-12-10 10:00 2026-12-10 11:00 Planning <small><i>(HQ)</i></small> | Work #7986CB";
-    private const string Dentist = "2026-12-10 16:00 2026-12-10 16:30 Dentist | Home #FF887C";
+    private const string Dentist = "2026-12-10 16:00 2026-12-10 16:30 Dentist | Home #00AA00";
 
     [Theory]
     [InlineData("work", "2026-12-10 2026-12-11", Offsite + "\n" + Planning)]

@@ -36,9 +36,9 @@ namespace ManicTime.GoogleCalendar
                 {
                     Id = calendar.Id,
                     Title = calendar.Summary,
-                    Color = ColorHelper.ToArgb(calendar.ColorId != null && calendarColors.TryGetValue(calendar.ColorId, out var color)
+                    Color = ColorHelper.ToArgb(calendar.BackgroundColor ?? (calendar.ColorId != null && calendarColors.TryGetValue(calendar.ColorId, out var color)
                         ? color.Background
-                        : calendar.BackgroundColor),
+                        : null)),
                     CalendarEvents = calendarEvents.ToArray()
                 });
             }

@@ -47,7 +47,7 @@ public class ExchangeCalendarService
     getFolderRequest.Traversal = ItemQueryTraversalType.Shallow;
     getFolderRequest.ItemShape = new ItemResponseShapeType
     {
-      BaseShape = DefaultShapeNamesType.IdOnly
+      BaseShape = DefaultShapeNamesType.AllProperties
     };
     getFolderRequest.Item = calendarView;
 
