@@ -1,3 +1,4 @@
+using System.Windows.Controls;
 using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard

@@ -2,6 +2,7 @@ using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Timelines;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -8,6 +8,8 @@ using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Time;
+using Finkit.ManicTime.Common;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
