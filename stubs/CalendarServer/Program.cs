@@ -61,8 +61,6 @@ app.MapGet("/v1.0/me/calendarView", (HttpRequest request) =>
         return GraphError(401, "InvalidAuthenticationToken", "Access token is empty or invalid.");
     var from = ParseInstant(request.Query["startDateTime"]);
     var to = ParseInstant(request.Query["endDateTime"]);
-    if (from == null || to == null)
-        return GraphError(400, "ErrorInvalidParameter", "This request requires a valid startDateTime and endDateTime.");
     var top = int.TryParse(request.Query["$top"], out var topValue) ? topValue : 10;
     var skip = int.TryParse(request.Query["$skip"], out var skipValue) ? skipValue : 0;
     var items = MicrosoftEvents(from.Value, to.Value);
@@ -97,11 +95,6 @@ app.MapPost("/ews/Exchange.asmx", async (HttpRequest request) =>
     var idOnly = body.Descendants(types + "BaseShape").FirstOrDefault()?.Value == "IdOnly";
     var from = ParseInstant((string)view?.Attribute("StartDate"));
     var to = ParseInstant((string)view?.Attribute("EndDate"));
-    if (from == null || to == null)
-        return Results.Text(new XDocument(new XElement(soap + "Envelope", new XElement(soap + "Body", new XElement(soap + "Fault",
-            new XElement("faultcode", "a:ErrorSchemaValidation"),
-            new XElement("faultstring", "Only FindItem with a CalendarView holding StartDate and EndDate is served."))))).ToString(),
-            "text/xml", statusCode: 500);
     var max = (int?)view.Attribute("MaxEntriesReturned") ?? int.MaxValue;
     var items = MicrosoftEvents(from.Value, to.Value);
     var response = new XElement(soap + "Envelope",
@@ -168,8 +161,6 @@ app.MapGet("/calendar/v3/calendars/{calendarId}/events", (HttpRequest request, s
     if (!HasBearer(request, google))
         return Unauthenticated();
     var calendar = GoogleCalendars().FirstOrDefault(c => (string)c["id"] == calendarId);
-    if (calendar == null)
-        return GoogleError(404, "Not Found", "notFound", "NOT_FOUND");
     var from = ParseInstant(request.Query["timeMin"]) ?? DateTimeOffset.MinValue;
     var to = ParseInstant(request.Query["timeMax"]) ?? DateTimeOffset.MaxValue;
     var items = (calendar["events"]?.AsArray() ?? new JsonArray())

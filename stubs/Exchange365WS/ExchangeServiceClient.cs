@@ -57,9 +57,6 @@ namespace Exchange365WS
             var text = response.Content.ReadAsStringAsync().Result;
             if (response.StatusCode == HttpStatusCode.Unauthorized)
                 throw new MessageSecurityException($"The HTTP request is unauthorized with client authentication scheme 'Basic'. {text}");
-            var fault = response.Content.Headers.ContentType?.MediaType == "text/xml" ? XDocument.Parse(text).Descendants(Soap + "Fault").FirstOrDefault() : null;
-            if (fault != null)
-                throw new FaultException((string)fault.Element("faultstring"));
             if (!response.IsSuccessStatusCode)
                 throw new CommunicationException($"{(int)response.StatusCode} {response.ReasonPhrase}: {text}");
 

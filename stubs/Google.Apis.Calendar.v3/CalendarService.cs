@@ -30,11 +30,11 @@ namespace Google.Apis.Calendar.v3
 
         public override IList<string> Features => new string[0];
 
-        public virtual CalendarListResource CalendarList { get; }
+        public CalendarListResource CalendarList { get; }
 
-        public virtual ColorsResource Colors { get; }
+        public ColorsResource Colors { get; }
 
-        public virtual EventsResource Events { get; }
+        public EventsResource Events { get; }
     }
 
     public class CalendarRequest<TResponse> : ClientServiceRequest<TResponse>
@@ -59,36 +59,36 @@ namespace Google.Apis.Calendar.v3
 
     public class CalendarListResource(IClientService service)
     {
-        public virtual CalendarRequest<Data.CalendarList> List() => new(service, "users/me/calendarList");
+        public CalendarRequest<Data.CalendarList> List() => new(service, "users/me/calendarList");
     }
 
     public class ColorsResource(IClientService service)
     {
-        public virtual CalendarRequest<Data.Colors> Get() => new(service, "colors");
+        public CalendarRequest<Data.Colors> Get() => new(service, "colors");
     }
 
     public class EventsResource(IClientService service)
     {
-        public virtual ListRequest List(string calendarId) => new(service, calendarId);
+        public ListRequest List(string calendarId) => new(service, calendarId);
 
         public class ListRequest : CalendarRequest<Data.Events>
         {
             public ListRequest(IClientService service, string calendarId) : base(service, "calendars/{calendarId}/events") => CalendarId = calendarId;
 
             [RequestParameter("calendarId", RequestParameterType.Path)]
-            public virtual string CalendarId { get; }
+            public string CalendarId { get; }
 
             [RequestParameter("timeMin", RequestParameterType.Query)]
-            public virtual DateTime? TimeMin { get; set; }
+            public DateTime? TimeMin { get; set; }
 
             [RequestParameter("timeMax", RequestParameterType.Query)]
-            public virtual DateTime? TimeMax { get; set; }
+            public DateTime? TimeMax { get; set; }
 
             [RequestParameter("singleEvents", RequestParameterType.Query)]
-            public virtual bool? SingleEvents { get; set; }
+            public bool? SingleEvents { get; set; }
 
             [RequestParameter("pageToken", RequestParameterType.Query)]
-            public virtual string PageToken { get; set; }
+            public string PageToken { get; set; }
 
             protected override void InitParameters()
             {
@@ -107,47 +107,47 @@ namespace Google.Apis.Calendar.v3.Data
 {
     public class CalendarList
     {
-        [JsonProperty("items")] public virtual IList<CalendarListEntry> Items { get; set; }
+        [JsonProperty("items")] public IList<CalendarListEntry> Items { get; set; }
     }
 
     public class CalendarListEntry
     {
-        [JsonProperty("id")] public virtual string Id { get; set; }
-        [JsonProperty("summary")] public virtual string Summary { get; set; }
-        [JsonProperty("description")] public virtual string Description { get; set; }
-        [JsonProperty("colorId")] public virtual string ColorId { get; set; }
-        [JsonProperty("backgroundColor")] public virtual string BackgroundColor { get; set; }
+        [JsonProperty("id")] public string Id { get; set; }
+        [JsonProperty("summary")] public string Summary { get; set; }
+        [JsonProperty("description")] public string Description { get; set; }
+        [JsonProperty("colorId")] public string ColorId { get; set; }
+        [JsonProperty("backgroundColor")] public string BackgroundColor { get; set; }
     }
 
     public class Colors
     {
-        [JsonProperty("calendar")] public virtual IDictionary<string, ColorDefinition> Calendar { get; set; }
+        [JsonProperty("calendar")] public IDictionary<string, ColorDefinition> Calendar { get; set; }
     }
 
     public class ColorDefinition
     {
-        [JsonProperty("background")] public virtual string Background { get; set; }
+        [JsonProperty("background")] public string Background { get; set; }
     }
 
     public class Events
     {
-        [JsonProperty("items")] public virtual IList<Event> Items { get; set; }
-        [JsonProperty("nextPageToken")] public virtual string NextPageToken { get; set; }
+        [JsonProperty("items")] public IList<Event> Items { get; set; }
+        [JsonProperty("nextPageToken")] public string NextPageToken { get; set; }
     }
 
     public class Event
     {
-        [JsonProperty("id")] public virtual string Id { get; set; }
-        [JsonProperty("summary")] public virtual string Summary { get; set; }
-        [JsonProperty("location")] public virtual string Location { get; set; }
-        [JsonProperty("description")] public virtual string Description { get; set; }
-        [JsonProperty("start")] public virtual EventDateTime Start { get; set; }
-        [JsonProperty("end")] public virtual EventDateTime End { get; set; }
+        [JsonProperty("id")] public string Id { get; set; }
+        [JsonProperty("summary")] public string Summary { get; set; }
+        [JsonProperty("location")] public string Location { get; set; }
+        [JsonProperty("description")] public string Description { get; set; }
+        [JsonProperty("start")] public EventDateTime Start { get; set; }
+        [JsonProperty("end")] public EventDateTime End { get; set; }
     }
 
     public class EventDateTime
     {
-        [JsonProperty("date")] public virtual string Date { get; set; }
-        [JsonProperty("dateTime")] public virtual DateTimeOffset? DateTime { get; set; }
+        [JsonProperty("date")] public string Date { get; set; }
+        [JsonProperty("dateTime")] public DateTimeOffset? DateTime { get; set; }
     }
 }
