@@ -20,7 +20,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             GoogleCalendarImporter googleCalendarImporter,
             IDayViewControlFactory dayViewControlFactory,
             ISourceTypeRegistry sourceTypeRegistry,
-            GoogleCalendarActivityFetcher googleCalendarActivityFetcher
+            GoogleCalendarActivityFetcher googleCalendarActivityFetcher,
+            Func<Wizard.AddGoogleCalendarTimelineViewModel> createAddGoogleCalendarTimelineViewModel
             )
         {
             TimelineType timelineType = null;
@@ -50,6 +51,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             dayViewControlFactory.RegisterTimelineDayViewLoader(timelineType, (_, collection) => collection.AddSingleton<IDayViewLoader>(
                 new GoogleCalendarDayViewLoader(collection.BuildServiceProvider().GetService<ITimelineEntityFactory>(), googleCalendarImporter)));
             sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, googleCalendarActivityFetcher);
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(TimelineTypeName, createAddGoogleCalendarTimelineViewModel);
+            sourceTypeRegistry.RegisterSourceType(new SourceType(TimelineTypeName, () => translator.GetTranslation(GoogleCalendarPluginNameTranslationKey), 5));
         }
     }
 }

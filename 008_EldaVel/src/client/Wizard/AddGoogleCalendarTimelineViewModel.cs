@@ -218,9 +218,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             if (State.EditedTimeline == null)
             {
                 if (credential == null) return false;
-                timeline = (GoogleCalendarTimeline)timelineFactory.Create("Google", string.Empty);
+                timeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, string.Empty);
                 timeline.SourceAddress = string.Empty;
-                timeline.SourceTypeName = "Google";
+                timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
                 timeline.TimelineKey = timelineKey;
             }
             else timeline = (GoogleCalendarTimeline)State.EditedTimeline;
