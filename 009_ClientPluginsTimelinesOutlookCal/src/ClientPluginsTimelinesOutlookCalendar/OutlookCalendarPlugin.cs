@@ -12,10 +12,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         public const string SourceTypeName = "ManicTime/OutlookCalendar";
         public const string TimelineTypeName = "ManicTime/OutlookCalendar";
 
-        public OutlookCalendarPlugin(ISourceTypeRegistry sourceTypeRegistry, OutlookCalendarDayViewLoader loader, OutlookCalendarActivityFetcher outlookCalendarActivityFetcher)
+        public OutlookCalendarPlugin(ISourceTypeRegistry sourceTypeRegistry, OutlookCalendarDayViewLoader loader, OutlookCalendarActivityFetcher outlookCalendarActivityFetcher,
+            ITranslator translator, Func<Wizard.AddOutlookCalendarSourceTimelineViewModel> createAddOutlookCalendarSourceTimelineViewModel)
         {
             sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, loader);
             sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, outlookCalendarActivityFetcher);
+            sourceTypeRegistry.RegisterDayViewLoader(OutlookCalendarSourceTimeline.SourceTimelineTypeName, loader);
+            sourceTypeRegistry.RegisterActivityFetcher(OutlookCalendarSourceTimeline.SourceTimelineTypeName, outlookCalendarActivityFetcher);
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(TimelineTypeName, createAddOutlookCalendarSourceTimelineViewModel);
+            sourceTypeRegistry.RegisterSourceType(new SourceType(TimelineTypeName, () => translator.GetTranslation(NameTranslationId), 6));
         }
 
         /// <summary>

@@ -8,5 +8,6 @@ public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
     {
         services.AddSingleton<OutlookCalendarDayViewLoader>();
         services.AddSingleton<OutlookCalendarActivityFetcher>();
+        services.AddTransient<Wizard.AddOutlookCalendarSourceTimelineViewModel>();
     }
 }

@@ -5,7 +5,7 @@ using Finkit.ManicTime.Plugins.Timelines;
 namespace ClientPlugins.Timelines.OutlookCalendar;
 
 /// <summary>The source timeline of an Outlook calendar whose categories are shown as timelines.</summary>
-public class OutlookCalendarSourceTimeline : Timeline
+public class OutlookCalendarSourceTimeline : OutlookCalendarTimeline
 {
     public const string SourceTimelineTypeName = "ManicTime/OutlookCalendarSource";
 
