@@ -29,6 +29,9 @@ public sealed class PluginHost : IDisposable
     private readonly List<object> _plugins;
     private readonly PluginRegistry _registry = new();
 
+    /// <summary>The container with the plug-ins' services and the registries, as the host's screens resolve them.</summary>
+    public ILifetimeScope Container => _container;
+
     /// <param name="settingsFile">JSON: the GlobalAppSettings values, with DataDir and ContentDir.</param>
     public PluginHost(string settingsFile = null)
     {

@@ -1,4 +1,12 @@
+using System.Reflection;
+using Autofac;
+using ClientPlugins.Timelines.ExchangeCalendar;
+using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
 using Host;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Plugins.Tests;
@@ -58,6 +66,44 @@ public class ExchangeCalendarTests
 
         Assert.Equal(expected, host.Execute($"dayview {Timeline(dir, kind, secret)} 2026-12-10 2026-12-11"));
         Assert.Equal(expected, host.Execute($"fetch {Timeline(dir, kind, secret)} 2026-12-10 2026-12-10"));
+    }
+
+    [Fact]
+    public void Add_timeline_page_saves_a_timeline_of_the_signed_in_account_and_nothing_before_sign_in()
+    {
+        using var server = new CalendarServer(Data);
+        using var host = NewHost(out var dir);
+        var page = Page<AddExchangeCalendarSourceTimelineViewModel>(host, "ManicTime/ExchangeCalendar");
+        Assert.False((bool)Call(page, "SaveTimeline"));
+
+        // what sign-in leaves: the account's token
+        var signedIn = (ExchangeCalendarTimeline)host.Container.Resolve<PluginRegistry>().Create("ManicTime/ExchangeCalendar", "");
+        (signedIn.AccessToken, signedIn.ValidUntilUtc, signedIn.SerializedTokenCache) = ("good", DateTimeOffset.UtcNow.AddHours(1).ToString("o"), [123, 125]);
+        host.Container.Resolve<Office365Credentials>().SetGlobalCredentialsFromTimelineOptions(signedIn);
+        page.IsAuthSuccess = true;
+
+        Assert.True((bool)Call(page, "SaveTimeline"));
+        Assert.Equal(Lines(Holiday, Standup), host.Execute($"dayview {Write(Assert.Single(page.State.AddedTimelines), dir)} 2026-12-10 2026-12-11"));
+    }
+
+    /// <summary>A new timeline's add-timeline page, from the factory that the plug-in registered.</summary>
+    internal static T Page<T>(PluginHost host, string timelineType) where T : WizardModel<TimelineEditorWizardState>
+    {
+        var page = (T)host.Container.Resolve<PluginRegistry>().AddTimelineViewModelFactories[timelineType]();
+        page.State = new TimelineEditorWizardState();
+        return page;
+    }
+
+    /// <summary>Runs a page's private method: its sign-in or its save, which only WPF's dispatcher reaches.</summary>
+    internal static object Call(object page, string method, params object[] arguments) =>
+        page.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, arguments);
+
+    /// <summary>Writes a saved timeline as a timeline file of the host.</summary>
+    internal static string Write(Timeline timeline, string dir)
+    {
+        var file = Path.Combine(dir, "saved.json");
+        File.WriteAllText(file, JsonConvert.SerializeObject(new { TimelineType = timeline.TypeName, timeline.TimelineKey, timeline.DisplayName, timeline.Properties }));
+        return file;
     }
 
     private static PluginHost NewHost(out string dir)

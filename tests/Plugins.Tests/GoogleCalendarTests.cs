@@ -1,5 +1,7 @@
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Host;
+using System.Reflection;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -70,6 +72,23 @@ public class GoogleCalendarTests
             Assert.Equal(["work: Work", "home: Home"], (await list).Select(c => $"{c.Id}: {c.Summary}"));
         else // the list came; its items hold the wizard's WPF brushes, and WPF is not here
             Assert.Contains("PresentationCore", (await Assert.ThrowsAsync<FileNotFoundException>(() => list)).Message);
+    }
+
+    [Fact]
+    public async Task Add_timeline_page_saves_a_Google_Calendar_timeline_of_the_checked_calendars()
+    {
+        var settings = Setup("good", "work", out _);
+        using var host = new PluginHost(settings);
+        var page = ExchangeCalendarTests.Page<AddGoogleCalendarTimelineViewModel>(host, "ManicTime/GoogleCalendar");
+        var tokens = Path.Combine(Path.GetDirectoryName(settings), "content", "Google.Apis.Auth.OAuth2.Responses.TokenResponse-");
+        File.Copy(tokens + "key", tokens + typeof(AddGoogleCalendarTimelineViewModel).GetField("timelineKey", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
+        await (Task<bool>)ExchangeCalendarTests.Call(page, "OnAuthorize", CancellationToken.None);
+        page.CalendarList = [new() { Id = "work", IsChecked = true }, new() { Id = "home" }];
+
+        Assert.True((bool)ExchangeCalendarTests.Call(page, "WriteTimeline"));
+        var timeline = (GoogleCalendarTimeline)Assert.Single(page.State.AddedTimelines);
+        Assert.Equal("ManicTime/GoogleCalendar", timeline.TypeName);
+        Assert.Equal(["work"], timeline.CalendarsToShow);
     }
 
     /// <summary>Writes the settings, the token file that sign-in stores for timeline key "key", and the timeline; returns the settings file.</summary>

@@ -1,4 +1,5 @@
 using ClientPlugins.Timelines.OutlookCalendar;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using Finkit.ManicTime.Plugins.Groups;
 using Host;
 using Xunit;
@@ -45,5 +46,26 @@ public class OutlookCalendarTests
 
         Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"dayview {timeline} 2025-03-10 2025-03-11"));
         Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"fetch {timeline} 2025-03-10 2025-03-10"));
+    }
+
+    [Fact]
+    public async Task Add_timeline_page_saves_the_checked_calendar_into_a_source_timeline_that_day_view_and_fetch_read()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(dir, "settings.json"), $"{{\"DataDir\":\"{dir}\"}}");
+        using var host = new PluginHost(Path.Combine(dir, "settings.json"));
+        var page = ExchangeCalendarTests.Page<AddOutlookCalendarSourceTimelineViewModel>(host, "ManicTime/OutlookCalendar");
+        page.OnViewLoaded(false);
+        Assert.NotNull(page.Error); // Outlook cannot be reached here; its folders:
+        page.CalendarList = [new() { OutlookCalendarFolder = new() { Name = "Calendar", Id = "c1" }, IsChecked = true }, new() { OutlookCalendarFolder = new() { Name = "Holidays", Id = "h1" } }];
+        page.UseCategories = false;
+
+        Assert.True(await page.CanMoveToNextPage());
+        var timeline = Assert.IsType<OutlookCalendarSourceTimeline>(Assert.Single(page.State.AddedTimelines));
+        Assert.Equal(["Calendar c1"], timeline.OutlookCalendars.Select(c => $"{c.Name} {c.OutlookCalendarId}"));
+        Assert.False(timeline.UseCategories);
+        var file = ExchangeCalendarTests.Write(timeline, dir);
+        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"dayview {file} 2025-03-10 2025-03-11"));
+        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"fetch {file} 2025-03-10 2025-03-10"));
     }
 }
