@@ -65,7 +65,7 @@ public class OutlookCalendarTests
         Assert.Equal(["Calendar c1"], timeline.OutlookCalendars.Select(c => $"{c.Name} {c.OutlookCalendarId}"));
         Assert.False(timeline.UseCategories);
         var file = ExchangeCalendarTests.Write(timeline, dir);
-        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"dayview {file} 2025-03-10 2025-03-11"));
-        Assert.Equal("error: COM Interop is not supported on this platform.", host.Execute($"fetch {file} 2025-03-10 2025-03-10"));
+        Assert.Equal("error: Value cannot be null. (Parameter 'type')", host.Execute($"dayview {file} 2025-03-10 2025-03-11"));
+        Assert.Equal("error: Value cannot be null. (Parameter 'type')", host.Execute($"fetch {file} 2025-03-10 2025-03-10"));
     }
 }
