@@ -41,12 +41,6 @@ namespace Finkit.ManicTime.Common.Win32.COM
             result = _instance.GetType().InvokeMember(binder.Name, BindingFlags.GetProperty, null, _instance, null);
             return true;
         }
-
-        public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
-        {
-            result = _instance.GetType().InvokeMember(binder.Name, BindingFlags.InvokeMethod, null, _instance, args);
-            return true;
-        }
     }
 
     public static class ReflectionDynamicWrapperExtension

@@ -21,7 +21,6 @@ namespace Finkit.ManicTime.Plugins
         private long _lastGroupId;
 
         public IServiceCollection Services { get; } = new ServiceCollection();
-        public List<SourceType> SourceTypes { get; } = new();
         public Dictionary<string, Func<WizardModel<TimelineEditorWizardState>>> AddTimelineViewModelFactories { get; } = new();
 
         public void RegisterTimelineFactory(string timelineTypeName, Func<Timeline> createTimeline) => _timelineFactories.TryAdd(timelineTypeName, createTimeline);
@@ -30,7 +29,9 @@ namespace Finkit.ManicTime.Plugins
 
         public void RegisterTimelineEntityFactory(string timelineTypeName, Func<Activity> createActivity) => _activityFactories[timelineTypeName] = createActivity;
 
-        public void RegisterSourceType(SourceType sourceType) => SourceTypes.Add(sourceType);
+        public void RegisterSourceType(SourceType sourceType)
+        {
+        }
 
         public void RegisterAddTimelineViewModelFactory(string timelineTypeName, Func<WizardModel<TimelineEditorWizardState>> createViewModel) =>
             AddTimelineViewModelFactories[timelineTypeName] = createViewModel;

@@ -20,13 +20,11 @@ namespace Finkit.ManicTime.Plugins.Timelines
         {
             TimelineType = timelineType;
             TypeName = typeName;
-            GenericTypeName = genericTypeName;
             _getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public TimelineType TimelineType { get; }
         public string TypeName { get; }
-        public string GenericTypeName { get; }
         public string SourceTypeName { get; set; }
         public string SourceAddress { get; set; }
         public string TimelineKey { get; set; }
@@ -57,7 +55,6 @@ namespace Finkit.ManicTime.Plugins.Timelines
 
         public TimelineType(PluginSpec spec, string name, Func<string> getDefaultDisplayName)
         {
-            Spec = spec;
             Name = name;
             GetDefaultDisplayName = getDefaultDisplayName;
         }
@@ -74,21 +71,15 @@ namespace Finkit.ManicTime.Plugins.Timelines
             CreateActivity = createActivity;
         }
 
-        public PluginSpec Spec { get; }
         public string Name { get; set; }
         public Func<string> GetDefaultDisplayName { get; set; }
         public Func<int> GetDefaultStaticColor { get; set; }
         public byte[] Icon { get; set; }
         public bool IsUserCreatable { get; set; }
-        public bool AllowMultipleInstances { get; private set; }
         public Func<Timeline> CreateTimeline { get; }
         public Func<Timeline, Activity> CreateActivity { get; }
 
-        public TimelineType WithAllowMultipleInstances(bool allowMultipleInstances)
-        {
-            AllowMultipleInstances = allowMultipleInstances;
-            return this;
-        }
+        public TimelineType WithAllowMultipleInstances(bool allowMultipleInstances) => this;
     }
 
     public enum TimelineReadAccess
@@ -118,22 +109,9 @@ namespace Finkit.ManicTime.Plugins.Activities
         public DateTimeOffset StartTime { get; set; }
         public DateTimeOffset EndTime { get; set; }
         public bool IsActive { get; set; } = true;
-        public string Title { get; set; }
-        public string Note { get; set; }
-        public EntityReference<Group> GroupReference { get; } = new();
         public string TooltipDescription { get; set; }
         public string DetailsDescription { get; set; }
-
-        public Group Group
-        {
-            get => GroupReference.Entity;
-            set => GroupReference.Entity = value;
-        }
-    }
-
-    public class EntityReference<T>
-    {
-        public T Entity { get; set; }
+        public Group Group { get; set; }
     }
 
     /// <summary>An activity that belongs to one group.</summary>
@@ -147,7 +125,6 @@ namespace Finkit.ManicTime.Plugins.Groups
     public class Group
     {
         public long GroupId { get; set; }
-        public string Name { get; set; }
         public string SourceId { get; set; }
         public string DisplayName { get; set; }
         public string DisplayKey { get; set; }
@@ -181,35 +158,13 @@ namespace Finkit.ManicTime.Plugins
     {
         public SourceType(string name, Func<string> getDisplayName, int order)
         {
-            Name = name;
-            GetDisplayName = getDisplayName;
-            Order = order;
         }
 
-        public string Name { get; }
-        public Func<string> GetDisplayName { get; }
-        public int Order { get; }
-        public string HelpTopic { get; private set; }
-        public string Icon32Path { get; private set; }
-        public Func<string> GetDescription { get; private set; }
+        public SourceType WithHelpTopic(string helpTopic) => this;
 
-        public SourceType WithHelpTopic(string helpTopic)
-        {
-            HelpTopic = helpTopic;
-            return this;
-        }
+        public SourceType WithIcon32Path(string icon32Path) => this;
 
-        public SourceType WithIcon32Path(string icon32Path)
-        {
-            Icon32Path = icon32Path;
-            return this;
-        }
-
-        public SourceType WithGetDescription(Func<string> getDescription)
-        {
-            GetDescription = getDescription;
-            return this;
-        }
+        public SourceType WithGetDescription(Func<string> getDescription) => this;
     }
 
     /// <summary>The host's services, to which plug-ins add their own.</summary>
@@ -220,14 +175,9 @@ namespace Finkit.ManicTime.Plugins
 
     public class SimpleFactory<T>
     {
-        private readonly Func<T> _create;
-
         public SimpleFactory(Func<T> create)
         {
-            _create = create;
         }
-
-        public T Create() => _create();
     }
 
     /// <summary>Groups a timeline's activities by its single source.</summary>
@@ -235,10 +185,7 @@ namespace Finkit.ManicTime.Plugins
     {
         public SingleSourceSimpleRule(string sourceKey)
         {
-            SourceKey = sourceKey;
         }
-
-        public string SourceKey { get; }
     }
 }
 
@@ -265,12 +212,10 @@ namespace Finkit.ManicTime.Client.Views.DayView
         public DayViewLoadResult(Activity[] activities, Folder[] folders, Exception error)
         {
             Activities = activities;
-            Folders = folders;
             Error = error;
         }
 
         public Activity[] Activities { get; }
-        public Folder[] Folders { get; }
         public Exception Error { get; }
     }
 
