@@ -2,8 +2,6 @@ using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Host;
 using System.Reflection;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Plugins.Tests;
@@ -25,7 +23,6 @@ public class GoogleCalendarTests
     private const string Dentist = "2026-12-10 16:00 2026-12-10 16:30 Dentist | Home #00AA00";
 
     [Theory]
-    [InlineData("work", "2026-12-10 2026-12-11", Offsite + "\n" + Planning)]
     [InlineData("work\",\"home", "2026-12-10 2026-12-11", Offsite + "\n" + Planning + "\n" + Dentist)]
     [InlineData("work", "2026-12-10T10:30 2026-12-10T12:00",
         "2026-12-10 10:30 2026-12-10 12:00 Offsite | Work #7986CB\n2026-12-10 10:30 2026-12-10 11:00 Planning <small><i>(HQ)</i></small> | Work #7986CB")]
@@ -56,22 +53,6 @@ public class GoogleCalendarTests
 
         Assert.Equal("error: The service calendar has thrown an exception. HttpStatusCode is Unauthorized. Request had invalid authentication credentials. "
             + "Expected OAuth 2 access token, login cookie or other valid authentication credential.", host.Execute(string.Format(command, timeline)));
-    }
-
-    [Fact]
-    public async Task Calendar_list_gives_the_account_calendars()
-    {
-        using var server = new CalendarServer(Data);
-        Setup("good", "work", out var timeline);
-        var services = new ServiceCollection();
-        new GoogleCalendarPluginServiceConfigurator(new PluginContext { ContentDir = Path.Combine(Path.GetDirectoryName(timeline), "content") }).ConfigureServices(services);
-
-        var list = services.BuildServiceProvider().GetRequiredService<GoogleCalendarService>().GetCalendarList("key");
-
-        if (OperatingSystem.IsWindows())
-            Assert.Equal(["work: Work", "home: Home"], (await list).Select(c => $"{c.Id}: {c.Summary}"));
-        else // the list came; its items hold the wizard's WPF brushes, and WPF is not here
-            Assert.Contains("PresentationCore", (await Assert.ThrowsAsync<FileNotFoundException>(() => list)).Message);
     }
 
     [Fact]

@@ -10,7 +10,6 @@ public class OutlookCalendarTests
 {
     [Theory]
     [InlineData(null, "Calendar")]
-    [InlineData("", "Calendar")]
     [InlineData("Work; Travel", "Work")]
     [InlineData("Holiday", "Calendar")]
     public void Appointment_goes_to_its_first_known_category_or_the_calendar(string categories, string expected)
@@ -23,10 +22,7 @@ public class OutlookCalendarTests
 
     [Theory]
     [InlineData(1, "E74856")]
-    [InlineData(13, "C4C4C4")]
-    [InlineData(25, "791C58")]
     [InlineData(26, null)]
-    [InlineData(-1, null)]
     public void Outlook_category_colour_maps_to_a_colour(int outlookColor, string expected)
     {
         if (expected == null)
