@@ -81,7 +81,8 @@ app.MapGet("/v1.0/me/calendarView", (HttpRequest request) =>
     return Results.Json(result);
 });
 
-// Exchange EWS: FindItem with a CalendarView on the calendar folder, for the account's login and password (HTTP Basic).
+// Exchange EWS: FindItem with a CalendarView on the calendar folder, for the account's login and password (HTTP Basic);
+// the items in the shape asked for (IdOnly: their ItemId alone).
 app.MapPost("/ews/Exchange.asmx", async (HttpRequest request) =>
 {
     var expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{microsoft?["login"]}:{microsoft?["password"]}"));
