@@ -150,7 +150,7 @@ public partial class DocumentSocketServer
     private static BrowserMessage FindBrowserMessage(string? processName, int? processId)
     {
         var browserMessage = DocumentCacheById.GetValueOrDefault(processId);
-        if (browserMessage == null)
+        if (browserMessage == null && processName != null)
         {
             browserMessage =
                 DocumentCacheByProcessName.GetValueOrDefault(

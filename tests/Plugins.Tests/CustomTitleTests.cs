@@ -39,16 +39,16 @@ public class CustomTitleTests
     public void Old_rules_file_moves_unless_the_new_one_is_customised(bool newFileCustomised, string expected)
     {
         var dir = NewDir();
-        Directory.CreateDirectory(Path.Combine(dir, "Plugins"));
+        Directory.CreateDirectory(Path.Combine(dir, "Plugins", "CustomTitle"));
         Directory.CreateDirectory(Path.Combine(dir, "content"));
-        File.WriteAllText(Path.Combine(dir, "Plugins", "CustomTitle"), "notepad\t^(.*) - Notepad$");
+        File.WriteAllText(Path.Combine(dir, "Plugins", "CustomTitle", "CustomTitle.txt"), "notepad\t^(.*) - Notepad$");
         if (newFileCustomised)
             File.WriteAllText(Path.Combine(dir, "content", "CustomTitle.txt"), "notepad\t^(.*) - Notepad$\t\tnew");
 
         using var host = NewHost(dir);
 
         Assert.Equal(Box(expected, expected), host.Execute(Todo));
-        Assert.Equal(newFileCustomised, File.Exists(Path.Combine(dir, "Plugins", "CustomTitle")));
+        Assert.Equal(newFileCustomised, File.Exists(Path.Combine(dir, "Plugins", "CustomTitle", "CustomTitle.txt")));
     }
 
     [Fact]

@@ -55,9 +55,9 @@ public class DocumentTests
             using (var writer = new BinaryWriter(File.Create(bk), Encoding.UTF8))
             {
                 writer.Write(0L);
-                writer.Write(3u);
+                writer.Write(4u);
                 writer.Write(0u);
-                foreach (var (folder, file, ticks) in new[] { ("/old", "Plan.pdf", 1L), ("/new", "Plan.pdf", 2L), ("/other", "Site.pdf", 3L) })
+                foreach (var (folder, file, ticks) in new[] { ("/old", "Plan.pdf", 1L), ("/new", "Plan.pdf", 2L), ("/other", "Site.pdf", 3L), ("/four", "Plan4.pdf", 4L) })
                 {
                     writer.Write(0L);
                     writer.Write(false);
@@ -73,6 +73,8 @@ public class DocumentTests
             using var host = new PluginHost();
             Assert.Equal("{\"DocumentName\":\"/new/Plan.pdf\",\"DocumentGroupName\":\"Plan.pdf\",\"DocumentType\":\"Bluebeam Revu document\",\"Title\":null}",
                 host.Execute("document {\"ProcessName\":\"Revu.exe\",\"WindowTitle\":\"Plan - Revu 20\",\"ProductMajorPart\":20}"));
+            Assert.Equal("{\"DocumentName\":\"/four/Plan4.pdf\",\"DocumentGroupName\":\"Plan4.pdf\",\"DocumentType\":\"Bluebeam Revu document\",\"Title\":null}",
+                host.Execute("document {\"ProcessName\":\"Revu.exe\",\"WindowTitle\":\"Plan4 - Revu 20\",\"ProductMajorPart\":20}"));
             Assert.Equal("no document", host.Execute("document {\"ProcessName\":\"Revu.exe\",\"WindowTitle\":\"Revu 20\",\"ProductMajorPart\":20}"));
             Assert.Equal("no document", host.Execute("document {\"ProcessName\":\"Revu.exe\",\"WindowTitle\":\"Plan - Revu 20\"}"));
         }

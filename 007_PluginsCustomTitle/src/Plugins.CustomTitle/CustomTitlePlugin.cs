@@ -24,7 +24,7 @@ public class CustomTitlePlugin : IDisposable
         this._subscription = appSettings.SafeSubscribe((IGlobalAppSettingsSnapshot snapshot) => this.ApplySettings(snapshot));
         _customTitleRetreiver = customTitleRetreiver;
         var manictimeAppDataDir = Path.Combine(appSettings.GetSnapshot().DataDir(), "Plugins", "CustomTitle");
-        MigrateOldSettings(manictimeAppDataDir, _customTitleRetreiver.GetLocalRulesFilePath());
+        MigrateOldSettings(Path.Combine(manictimeAppDataDir, AppCommon.These.BoxFileName), _customTitleRetreiver.GetLocalRulesFilePath());
         CreateInitialSettingsFileIfNeeded(_customTitleRetreiver.GetLocalRulesFilePath());
     }
 

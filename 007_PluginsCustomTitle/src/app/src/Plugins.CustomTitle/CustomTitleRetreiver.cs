@@ -205,7 +205,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable {
             });
 
             return contents
-                .Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
+                .Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
                 .Where(line => !line.StartsWith("#") && line.IndexOfAny(new[] { '\t' }) > 0)
                 .Select(line => {
                     var split = line.Split('\t', StringSplitOptions.None);
