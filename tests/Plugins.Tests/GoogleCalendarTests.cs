@@ -65,8 +65,12 @@ public class GoogleCalendarTests
         File.Copy(tokens + "key", tokens + typeof(AddGoogleCalendarTimelineViewModel).GetField("timelineKey", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
         await (Task<bool>)ExchangeCalendarTests.Call(page, "OnAuthorize", CancellationToken.None);
         page.CalendarList = [new() { Id = "work", IsChecked = true }, new() { Id = "home" }];
+        page.ConnectionStatusVisible = true;
+        var changed = new List<string>();
+        page.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
 
         Assert.True((bool)ExchangeCalendarTests.Call(page, "WriteTimeline"));
+        Assert.Contains("ConnectionStatusVisible", changed);
         var timeline = (GoogleCalendarTimeline)Assert.Single(page.State.AddedTimelines);
         Assert.Equal("ManicTime/GoogleCalendar", timeline.TypeName);
         Assert.Equal(["work"], timeline.CalendarsToShow);

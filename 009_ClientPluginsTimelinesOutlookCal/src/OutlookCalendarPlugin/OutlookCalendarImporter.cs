@@ -84,6 +84,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         categoryGroup.SourceId = categoryName;
                         categoryGroup.DisplayKey = categoryGroup.DisplayName;
                         groups.Add(categoryGroup);
+                        Marshal.ReleaseComObject(category);
                     }
                     Marshal.ReleaseComObject(outlookCategories);
                 }
@@ -155,7 +156,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                             Activity activity = getNewActivity();
                             activity.SourceId = entryId;
-                            activity.DisplayName = owner + (!string.IsNullOrEmpty(nameSuffix) ? " (" + nameSuffix + ")" : "");
+                            activity.DisplayName = subject + (!string.IsNullOrEmpty(nameSuffix) ? " (" + nameSuffix + ")" : "");
 
                             string categories = _startAppointment.GetType().InvokeMember("Categories", System.Reflection.BindingFlags.GetProperty, null, _startAppointment, new object[] { }).ToString();
 
@@ -212,6 +213,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                         _startAppointment = _restrictedItems.GetType().InvokeMember("GetNext", System.Reflection.BindingFlags.InvokeMethod, null, _restrictedItems, new object[] { });
                     }
+                    Marshal.ReleaseComObject(_restrictedItems);
                     Marshal.ReleaseComObject(_calItems);
                     Marshal.ReleaseComObject(_calFolder);
                 }

@@ -52,7 +52,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 if (connectionStatusVisible == value) return;
                 connectionStatusVisible = value;
-                OnPropertyChanged("HasConnection");
+                OnPropertyChanged(nameof(ConnectionStatusVisible));
                 OnPropertyChanged(nameof(ConnectionSuccessful));
             }
         }
@@ -64,7 +64,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 if (ReferenceEquals(error, value)) return;
                 error = value;
-                OnPropertyChanged("HasConnection");
+                OnPropertyChanged(nameof(Error));
                 ViewHelper.ShowError(WindowHost, error);
             }
         }
@@ -124,7 +124,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName)
                     ? Translation.Current["EditGoogleTimelinePageDefaultTimelineName"]
                     : State.EditedTimeline.DisplayName;
-                await LoadCalendars();
+                try
+                {
+                    await LoadCalendars();
+                }
+                catch (System.Exception e)
+                {
+                    Error = e;
+                }
             }
             AuthorizeCommand.CanExecute = isNew;
         }
@@ -153,7 +160,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
             try
             {
-                await LoadCalendars();
+                if (credential != null)
+                    await LoadCalendars();
             }
             catch (System.Exception e)
             {

@@ -71,11 +71,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             timeline.AccessToken = _globCredentials.AccessToken;
             timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_globCredentials.ValidUntilUtc);
             timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.SerializedTokenCacheFormat = _globCredentials.SerializedTokenCacheFormat;
 
             // Save timeline outside of transaction.
             // Timeline's timestamp was changed and would conflict if we had saved timeline as part of regular timeline saving.
             var savedTimeline = _timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result;
-            timeline.SerializedTokenCacheFormat = _globCredentials.SerializedTokenCacheFormat;
             timeline.Timestamp = savedTimeline.Timestamp;
         }
     }

@@ -51,13 +51,13 @@ public class GoogleCalendarService(string keyPath)
     {
         if (CalendarColors == null) await GetCalendarColorsAsync(timelineKey);
 
-        var calendarService = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+        using var calendarService = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(false);
         return await GoogleApiService.GetCalendarEventsAsync(calendarService, from, to, calendarIds, CalendarColors).ConfigureAwait(false);
     }
 
     public async Task<ClientPlugins.Timelines.GoogleCalendar.Wizard.GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
     {
-        var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+        using var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(false);
         var list = await GoogleApiService.GetCalendarListAsync(service);
 
         return list.Items.Select(CalendarListEntryToGoogleCalendarListItem).ToArray();
@@ -65,7 +65,7 @@ public class GoogleCalendarService(string keyPath)
 
     private async Task GetCalendarColorsAsync(string timelineKey)
     {
-        var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+        using var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(false);
         var colors = await GoogleApiService.GetColorsAsync(service);
 
         CalendarColors = colors;
