@@ -24,9 +24,9 @@ internal static class DocumentReader
         var path = bkFileReader.ReadString(); //Folder path
         var fileName = bkFileReader.ReadString(); //File name
         var modifiedTime = new DateTime(bkFileReader.ReadInt64()); //File modified time
-        var rank = bkFileReader.ReadInt32();
-        var showDialog = bkFileReader.ReadString();
-        var userName = bkFileReader.ReadString().Trim();
-        return new CachedDocument(path, fileName, modifiedTime, rank, showDialog, userName);
+        var revision = bkFileReader.ReadInt32();
+        var type = bkFileReader.ReadString();
+        var label = bkFileReader.ReadString().Trim();
+        return new CachedDocument(path, fileName, modifiedTime, revision, type, label);
     }
 }

@@ -2,7 +2,7 @@ namespace Plugins.CustomTitle;
 
 public static class AppCommon
 {
-    public static class These
+    public static class FileNames
     {
         /// <summary>The common rules file, beside the plug-in's assembly.</summary>
         public const string RuleFilename = "CustomTitleRules.txt";

@@ -24,13 +24,13 @@ public class CustomTitlePlugin : IDisposable
         this._subscription = appSettings.SafeSubscribe((IGlobalAppSettingsSnapshot snapshot) => this.ApplySettings(snapshot));
         _customTitleRetreiver = customTitleRetreiver;
         var manictimeAppDataDir = Path.Combine(appSettings.GetSnapshot().DataDir(), "Plugins", "CustomTitle");
-        MigrateOldSettings(Path.Combine(manictimeAppDataDir, AppCommon.These.BoxFileName), _customTitleRetreiver.GetLocalRulesFilePath());
+        MigrateOldSettings(Path.Combine(manictimeAppDataDir, AppCommon.FileNames.BoxFileName), _customTitleRetreiver.GetLocalRulesFilePath());
         CreateInitialSettingsFileIfNeeded(_customTitleRetreiver.GetLocalRulesFilePath());
     }
 
-    private void ApplySettings(IGlobalAppSettingsSnapshot obj)
+    private void ApplySettings(IGlobalAppSettingsSnapshot snapshot)
     {
-        var enableSetting = obj.Get<bool?>("customtitle.enable");
+        var enableSetting = snapshot.Get<bool?>("customtitle.enable");
         _jumpListRecentFileRetriever.SetIsEnabled(enableSetting.GetValueOrDefault());
     }
 
@@ -42,7 +42,7 @@ public class CustomTitlePlugin : IDisposable
                 return;
 
             // an old file holding only the default rules is not worth keeping
-            if (File.ReadAllText(oldFilePath) == Resource.LocalizedText)
+            if (File.ReadAllText(oldFilePath) == Resource.DefaultRules)
             {
                 File.Delete(oldFilePath);
                 return;
@@ -51,7 +51,7 @@ public class CustomTitlePlugin : IDisposable
             if (File.Exists(newFilePath))
             {
                 // keep a customised new file as it is
-                if (File.ReadAllText(newFilePath) != Resource.LocalizedText)
+                if (File.ReadAllText(newFilePath) != Resource.DefaultRules)
                     return;
 
                 // replace the new file if it is the default file
@@ -60,7 +60,7 @@ public class CustomTitlePlugin : IDisposable
             }
             else
             {
-                WriteToFileInfo(newFilePath);
+                CreateParentDirectory(newFilePath);
                 File.Move(oldFilePath, newFilePath);
             }
         }
@@ -76,8 +76,8 @@ public class CustomTitlePlugin : IDisposable
         {
             if (!File.Exists(path))
             {
-                WriteToFileInfo(path);
-                File.WriteAllText(path, Resource.LocalizedText);
+                CreateParentDirectory(path);
+                File.WriteAllText(path, Resource.DefaultRules);
                 ApplicationLog.WriteInfo("Created default custom title rules file {0}", path);
             }
         }
@@ -87,7 +87,7 @@ public class CustomTitlePlugin : IDisposable
         }
     }
 
-    private static void WriteToFileInfo(string path)
+    private static void CreateParentDirectory(string path)
     {
         var dir = Path.GetDirectoryName(path);
         if (dir != null)

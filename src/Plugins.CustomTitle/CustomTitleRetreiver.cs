@@ -40,11 +40,11 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable {
     private WindowRule[]? Rules => _cachedRules ??= GetRulesFromFile(LocalRulesFilePath).Union(GetRulesFromFile(CommonRulesFilePath)).ToArray();
 
     public string GetCommonRulesFilePath() {
-        return Path.Combine(_commonRulesDir, AppCommon.These.RuleFilename);
+        return Path.Combine(_commonRulesDir, AppCommon.FileNames.RuleFilename);
     }
 
     public string GetLocalRulesFilePath() {
-        return Path.Combine(_localRulesDir, AppCommon.These.BoxFileName);
+        return Path.Combine(_localRulesDir, AppCommon.FileNames.BoxFileName);
     }
 
     public CustomTitleRetreiver(
@@ -77,10 +77,10 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable {
 
                 if (rule.TitleReplacement is not null) {
                     if (!ApplyRule(application.WindowTitle, rule.WindowTitlePattern!,
-                            rule.TitleReplacement, out var documentTitleFromCache))
+                            rule.TitleReplacement, out var documentGroupNameFromRule))
                         continue;
 
-                    documentGroupName = documentTitleFromCache ?? "";
+                    documentGroupName = documentGroupNameFromRule ?? "";
                 }
                 else {
                     var match = Regex.Match(application.WindowTitle, rule.WindowTitlePattern!);
@@ -96,8 +96,8 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable {
                 if (rule.DocumentPattern is not null) {
                     if (rule.DocumentReplacement is not null) {
                         if (!ApplyRule(application.WindowTitle, rule.DocumentPattern, rule.DocumentReplacement,
-                                out var documentNameFromCache)) continue;
-                        documentName = documentNameFromCache ?? "";
+                                out var documentNameFromRule)) continue;
+                        documentName = documentNameFromRule ?? "";
                     }
                     else {
                         var match = Regex.Match(application.WindowTitle, rule.DocumentPattern);

@@ -43,7 +43,7 @@ public partial class JumpListRecentFileRetriever
     {
         IsEnabled = enabled;
         if (enabled)
-            DoCleanup();
+            RegisterCodePageEncodings();
     }
 
     private (string AppName, string Filename, DateTimeOffset? Timestamp) FindInList(string filename)
@@ -180,11 +180,11 @@ public partial class JumpListRecentFileRetriever
             get;
         }
 
-        public JumpListFile(string jumpFile, string file, DateTime lastModified)
+        public JumpListFile(string filePath, string appId, DateTime lastWriteTime)
         {
-            FilePath = jumpFile;
-            AppId = file;
-            LastWriteTime = lastModified;
+            FilePath = filePath;
+            AppId = appId;
+            LastWriteTime = lastWriteTime;
         }
 
         /// <summary>
@@ -192,15 +192,15 @@ public partial class JumpListRecentFileRetriever
         /// </summary>
         public static JumpListFile Create(string jumpFile, DateTime lastModified)
         {
-            string fileOnly = Path.GetFileNameWithoutExtension(jumpFile);
-            return new JumpListFile(jumpFile, fileOnly, lastModified);
+            string appId = Path.GetFileNameWithoutExtension(jumpFile);
+            return new JumpListFile(jumpFile, appId, lastModified);
         }
     }
 
     /// <summary>
     /// Registers the code page encodings once.
     /// </summary>
-    void DoCleanup()
+    void RegisterCodePageEncodings()
     {
         lock (_lock)
         {

@@ -77,23 +77,20 @@ public partial class DocumentSocketServer
         }
         
         var documentType = browserMessage.DocumentType;
-        var text = browserMessage.DocumentName; 
-        if(text == null)
+        var documentName = browserMessage.DocumentName; 
+        if(documentName == null)
         {
-            text = GetDocumentName(browserMessage.Document, documentType);
+            documentName = GetDocumentName(browserMessage.Document, documentType);
         }
 
-        var documentName = text;
         if(documentName == null)
             return null;
 
-        var str2 = browserMessage.DocumentGroup;
-        if(str2 == null)
+        var documentGroupName = browserMessage.DocumentGroup;
+        if(documentGroupName == null)
         {
-            str2 = GetDocumentGroupName(documentName, documentType);
+            documentGroupName = GetDocumentGroupName(documentName, documentType);
         }
-
-        var documentGroupName = str2;
 
         return new DocumentInfo
         {

@@ -18,19 +18,19 @@ namespace Plugins.Visio
             return string.Equals(application.ProcessName, @"visio.exe", StringComparison.OrdinalIgnoreCase);
         }
 
-        readonly Dictionary<string, DocumentInfo> _hSocumentCache = new Dictionary<string, DocumentInfo>();
+        readonly Dictionary<string, DocumentInfo> _documentCache = new Dictionary<string, DocumentInfo>();
 
         protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
         {
             var key = application.WindowTitle ?? string.Empty;
             try
             {
-                return _hSocumentCache[key] = GetCurrentVisioDocument();
+                return _documentCache[key] = GetCurrentVisioDocument();
             }
             catch (COMException ex)
             {
                 // Visio busy with a call: answer from the cache; otherwise it is not running
-                return (uint)ex.ErrorCode == RpcCallErrorCode ? _hSocumentCache.GetValueOrDefault(key) : null;
+                return (uint)ex.ErrorCode == RpcCallErrorCode ? _documentCache.GetValueOrDefault(key) : null;
             }
         }
 

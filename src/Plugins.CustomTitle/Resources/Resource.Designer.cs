@@ -54,5 +54,5 @@ internal class Resource
     /// <summary>
     ///   Looks up a localized string.
     /// </summary>
-    internal static string LocalizedText => ResourceManager.GetString("MyComputer", resourceCulture);
+    internal static string DefaultRules => ResourceManager.GetString("DefaultRules", resourceCulture);
 }
