@@ -28,13 +28,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory,
                                                Office365Credentials credentials,
                                                Office365CalendarService office365CalenderService,
-                                               IPE iIpe,
+                                               IPE pe,
                                                GlobalAppSettings globalAppSettings)
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
             this.calendarService = office365CalenderService;
-            this.pe = iIpe;
+            this.pe = pe;
             this.globalAppSettings = globalAppSettings;
         }
 

@@ -14,25 +14,25 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 		public string AccessToken
 		{
-			get => (string) GetPropertyValueOrDefault<string>("AccessToken");
+			get => GetPropertyValueOrDefault<string>("AccessToken");
 			set => Properties["AccessToken"] = value;
 		}
 
 		public int[] SerializedTokenCache
 		{
-			get => (int[]) GetPropertyValueOrDefault<int[]>("SerializedTokenCache");
+			get => GetPropertyValueOrDefault<int[]>("SerializedTokenCache");
 			set => Properties["SerializedTokenCache"] = value;
 		}
 
 		public string ValidUntilUtc
 		{
-			get => (string) GetPropertyValueOrDefault<string>("ValidUntilUtc");
+			get => GetPropertyValueOrDefault<string>("ValidUntilUtc");
 			set => Properties["ValidUntilUtc"] = value;
 		}
 
 		public string SerializedTokenCacheFormat
 		{
-			get => (string) GetPropertyValueOrDefault<string>("SerializedTokenCacheFormat");
+			get => GetPropertyValueOrDefault<string>("SerializedTokenCacheFormat");
 			set => Properties["SerializedTokenCacheFormat"] = value;
 		}
 

@@ -16,7 +16,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly Office365Credentials credentials;
 
-        private const string Tracing = "MsalV3";
+        private const string TokenCacheFormat = "MsalV3";
 
         /// <summary>
         /// The serialized MSAL v3 cache.
@@ -46,7 +46,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             this.credentials.SetGlobalCredentials(
                 authenticationResult,
                 this.msalCache,
-                Tracing);
+                TokenCacheFormat);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 this.credentials.SetGlobalCredentials(
                     authenticationResult,
                     this.msalCache,
-                    Tracing);
+                    TokenCacheFormat);
                 publicClientApplication = null;
             }
             catch (MsalUiRequiredException)

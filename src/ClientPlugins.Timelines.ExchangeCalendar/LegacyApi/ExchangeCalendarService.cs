@@ -35,26 +35,26 @@ public class ExchangeCalendarService
   private static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient client,
     CalendarViewType calendarView)
   {
-    var getFolderRequest = new FindItemType();
+    var findItemRequest = new FindItemType();
 
-    getFolderRequest.ParentFolderIds = new[]
+    findItemRequest.ParentFolderIds = new[]
     {
       new DistinguishedFolderIdType()
     };
-    var target = (DistinguishedFolderIdType)getFolderRequest.ParentFolderIds[0];
+    var target = (DistinguishedFolderIdType)findItemRequest.ParentFolderIds[0];
     target.Id = DistinguishedFolderIdNameType.calendar;
 
-    getFolderRequest.Traversal = ItemQueryTraversalType.Shallow;
-    getFolderRequest.ItemShape = new ItemResponseShapeType
+    findItemRequest.Traversal = ItemQueryTraversalType.Shallow;
+    findItemRequest.ItemShape = new ItemResponseShapeType
     {
       BaseShape = DefaultShapeNamesType.AllProperties
     };
-    getFolderRequest.Item = calendarView;
+    findItemRequest.Item = calendarView;
 
-    var findFolderResponse =
+    var findItemResponse =
       client.FindItem(new FindItemRequest(null, null, null, null, DateTimePrecisionType.Seconds, null,
-        getFolderRequest));
-    var responseMessage = findFolderResponse.FindItemResponse1.ResponseMessages.Items[0];
+        findItemRequest));
+    var responseMessage = findItemResponse.FindItemResponse1.ResponseMessages.Items[0];
     if (responseMessage.ResponseClass != ResponseClassType.Success)
       throw new Exception(
         $"Failed to get calendar items: {responseMessage.ResponseCode}:{responseMessage.MessageText}");

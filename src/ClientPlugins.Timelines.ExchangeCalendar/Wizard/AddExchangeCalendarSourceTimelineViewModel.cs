@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly Office365Authentication authentication;
         private readonly Office365Credentials globalCredentials;
         private readonly Office365CalendarService office365CalenderService;
-        private readonly IPE iIpe;
+        private readonly IPE pe;
         private readonly GlobalAppSettings globalAppSettings;
 
         private bool authWithPopup;
@@ -164,7 +164,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             Office365Credentials credentials,
             Office365Authentication authentication,
             Office365CalendarService office365CalenderService,
-            IPE iIpe,
+            IPE pe,
             GlobalAppSettings globalAppSettings)
         {
             this.timelineFactory = timelineFactory;
@@ -172,7 +172,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             this.globalCredentials = credentials;
             this.authentication = authentication;
             this.office365CalenderService = office365CalenderService;
-            this.iIpe = iIpe;
+            this.pe = pe;
             this.globalAppSettings = globalAppSettings;
 
             Name = Translation.Current[Strings.ExchangeAux_ExchangeCalendarTimelineName];
@@ -224,7 +224,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 this.cancellationToken = new System.Threading.CancellationTokenSource();
 
                 await authentication.RefreshTokenSilentlyAsync(!this.authWithPopup, this.cancellationToken.Token).ConfigureAwait(false);
-                var response = await office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date);
+                await office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date);
 
                 IsAuthSuccess = true;
             }
