@@ -36,7 +36,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                             onLoadComplete(new[] { timeline }.ToDictionary(t => t, t =>
                             {
                                 return new DayViewLoadResult(
-                                    ((GoogleCalendarImporter)googleCalendarImporter).GetEvents(
+                                    googleCalendarImporter.GetEvents(
                                         ((GoogleCalendarTimeline)t).TimelineKey,
                                         () => timelineEntityFactory.Create<Group>(timeline),
                                         () => timelineEntityFactory.Create<Activity>(timeline),

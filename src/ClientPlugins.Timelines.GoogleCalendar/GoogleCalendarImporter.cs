@@ -25,36 +25,36 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
         {
-            return googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result.SelectMany(a =>
+            return googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result.SelectMany(calendar =>
             {
                 var group = createGroup();
-                group.Color = a.Color;
-                group.DisplayName = a.Title;
-                group.SourceId = a.Id;
+                group.Color = calendar.Color;
+                group.DisplayName = calendar.Title;
+                group.SourceId = calendar.Id;
                 var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
                 group.DisplayKey = group.DisplayName;
 
-                return a.CalendarEvents.Where(a2 =>
+                return calendar.CalendarEvents.Where(calendarEvent =>
                 {
-                    if (!a2.IsAllDay)
+                    if (!calendarEvent.IsAllDay)
                     {
-                        var startTime = a2.StartTime;
+                        var startTime = calendarEvent.StartTime;
                         if (DateTimeHelper.FromUnshiftedDateTime(startTime.DateTime) <= from.AsStartDate((TimeSpan)dayStartShift))
                             return true;
 
-                        var endTime = a2.EndTime;
+                        var endTime = calendarEvent.EndTime;
                         if (DateTimeHelper.FromUnshiftedDateTime(endTime.DateTime) >= to.AsStartDate((TimeSpan)dayStartShift))
                             return false;
                     }
                     return true;
-                }).Select(a2 =>
+                }).Select(calendarEvent =>
                 {
                     var activity = createActivity();
-                    activity.SourceId = $"{group.GroupId}{Constants.SourceIdSeparator}{a2.Id}";
-                    activity.DisplayName = WebUtility.HtmlEncode(a2.Summary) + (string.IsNullOrEmpty(a2.Location) ? "" : " <small><i>(" + WebUtility.HtmlEncode(a2.Location) + ")</i></small>");
-                    activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(a2.Description);
-                    activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(a2.Description);
-                    if (a2.IsAllDay)
+                    activity.SourceId = $"{group.GroupId}{Constants.SourceIdSeparator}{calendarEvent.Id}";
+                    activity.DisplayName = WebUtility.HtmlEncode(calendarEvent.Summary) + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : " <small><i>(" + WebUtility.HtmlEncode(calendarEvent.Location) + ")</i></small>");
+                    activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(calendarEvent.Description);
+                    activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(calendarEvent.Description);
+                    if (calendarEvent.IsAllDay)
                     {
                         activity.StartTime = new DateTimeOffset(from);
                         activity.EndTime = new DateTimeOffset(to);
@@ -62,8 +62,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     }
                     else
                     {
-                        activity.StartTime = new DateTimeOffset(from > a2.StartTime.DateTime ? from : a2.StartTime.DateTime);
-                        activity.EndTime = new DateTimeOffset(to < a2.EndTime.DateTime ? to : a2.EndTime.DateTime);
+                        activity.StartTime = new DateTimeOffset(from > calendarEvent.StartTime.DateTime ? from : calendarEvent.StartTime.DateTime);
+                        activity.EndTime = new DateTimeOffset(to < calendarEvent.EndTime.DateTime ? to : calendarEvent.EndTime.DateTime);
                     }
                     activity.Group = group;
                     return activity;

@@ -16,9 +16,9 @@ public class GoogleCalendarService(string keyPath)
 {
     private readonly FileDataStore _fileDataStore = new(keyPath, true);
 
-    private readonly string _PPK = "<GOOGLE_CLIENT_SECRET>";
+    private readonly string _clientSecret = "<GOOGLE_CLIENT_SECRET>";
 
-    private readonly string _CID = "<GOOGLE_CLIENT_ID>";
+    private readonly string _clientId = "<GOOGLE_CLIENT_ID>";
 
     public IDictionary<string, ColorDefinition> CalendarColors { get; set; }
 
@@ -28,8 +28,8 @@ public class GoogleCalendarService(string keyPath)
         {
             var secrets = new ClientSecrets
             {
-                ClientId = _CID,
-                ClientSecret = _PPK
+                ClientId = _clientId,
+                ClientSecret = _clientSecret
             };
 
             var scopes = new[] { CalendarService.Scope.CalendarReadonly };
@@ -66,9 +66,7 @@ public class GoogleCalendarService(string keyPath)
     private async Task GetCalendarColorsAsync(string timelineKey)
     {
         using var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(false);
-        var colors = await GoogleApiService.GetColorsAsync(service);
-
-        CalendarColors = colors;
+        CalendarColors = await GoogleApiService.GetColorsAsync(service);
     }
 
     private async Task<CalendarService> CreateCalendarServiceAsync(string timelineKey)
