@@ -62,18 +62,18 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     _outlook = Activator.CreateInstance(outlookType);
                 }
 
-                object _items = _outlook.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, _outlook, new object[] { });
+                object _session = _outlook.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, _outlook, new object[] { });
 
                 List<Activity> events = new List<Activity>();
 
                 OutlookGroups groups = new OutlookGroups();
 
-                object _account = _outlook.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null, _outlook, new object[] { "MAPI" });
+                object _namespace = _outlook.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null, _outlook, new object[] { "MAPI" });
 
                 try
                 {
                     //Go through the categories property
-                    IEnumerable outlookCategories = (IEnumerable)_account.GetType().InvokeMember("Categories", System.Reflection.BindingFlags.GetProperty, null, _account, new object[] { });
+                    IEnumerable outlookCategories = (IEnumerable)_namespace.GetType().InvokeMember("Categories", System.Reflection.BindingFlags.GetProperty, null, _namespace, new object[] { });
                     foreach (var category in outlookCategories)
                     {
                         Group categoryGroup = getNewGroup();
@@ -105,11 +105,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     object _calFolder;
                     if (outlookCalendar.OutlookCalendarId != null)
                     {
-                        _calFolder = _items.GetType().InvokeMember("GetFolderFromID", System.Reflection.BindingFlags.InvokeMethod, null, _items, new object[] { outlookCalendar.OutlookCalendarId });
+                        _calFolder = _session.GetType().InvokeMember("GetFolderFromID", System.Reflection.BindingFlags.InvokeMethod, null, _session, new object[] { outlookCalendar.OutlookCalendarId });
                     }
                     else /* Default calendar id NOT SET */
                     {
-                        _calFolder = _account.GetType().InvokeMember("GetDefaultFolder", System.Reflection.BindingFlags.InvokeMethod, null, _account, new object[] { 9/*OlDefaultFolders.olFolderCalendar*/ });
+                        _calFolder = _namespace.GetType().InvokeMember("GetDefaultFolder", System.Reflection.BindingFlags.InvokeMethod, null, _namespace, new object[] { 9/*OlDefaultFolders.olFolderCalendar*/ });
                     }
 
 
@@ -184,27 +184,26 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             }
 
                             //Create the tooltip description
-                            var tt = string.IsNullOrEmpty(subject) ? "" : "Subject: " + subject;
-                            tt += string.IsNullOrEmpty(description) ? "" : (string.IsNullOrEmpty(tt) ? "" : Environment.NewLine) + description;
-                            activity.TooltipDescription = tt;
+                            var tooltip = string.IsNullOrEmpty(subject) ? "" : "Subject: " + subject;
+                            tooltip += string.IsNullOrEmpty(description) ? "" : (string.IsNullOrEmpty(tooltip) ? "" : Environment.NewLine) + description;
+                            activity.TooltipDescription = tooltip;
 
                             //Create the description
-                            var ad = tt;
-                            activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, ad);
-                            activity.TooltipDescription = ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName, ad);
+                            activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, tooltip);
+                            activity.TooltipDescription = ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName, tooltip);
 
                             #endregion
 
                             if (isAllDay)
                             {
-                                activity.StartTime = (DateTimeOffset)(from);
-                                activity.EndTime = (DateTimeOffset)(to);
+                                activity.StartTime = from;
+                                activity.EndTime = to;
                                 activity.IsActive = false;
                             }
                             else
                             {
-                                activity.StartTime = (DateTimeOffset)(from > begin ? from : begin);
-                                activity.EndTime = (DateTimeOffset)(to < end ? to : end);
+                                activity.StartTime = from > begin ? from : begin;
+                                activity.EndTime = to < end ? to : end;
                             }
 
                             events.Add(activity);
@@ -218,8 +217,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     Marshal.ReleaseComObject(_calFolder);
                 }
 
-                Marshal.ReleaseComObject(_items);
-                Marshal.ReleaseComObject(_account);
+                Marshal.ReleaseComObject(_session);
+                Marshal.ReleaseComObject(_namespace);
 
                 return events.ToArray();
             }
@@ -262,7 +261,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
 
 
-        private static void recGetFolders(List<OutlookCalendarFolder> la, string parentName, object parentFolders, int lvl)
+        private static void recGetFolders(List<OutlookCalendarFolder> folders, string parentName, object parentFolders, int level)
         {
             object _subFolder;
             _subFolder = parentFolders.GetType().InvokeMember("GetFirst", System.Reflection.BindingFlags.InvokeMethod, null, parentFolders, null);
@@ -271,21 +270,21 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             {
                 try
                 {
-                    var t = _subFolder.GetType().InvokeMember("DefaultItemType", System.Reflection.BindingFlags.GetProperty, null, _subFolder, new object[] { });
-                    var _s = _subFolder.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, _subFolder, new object[] { });
-                    if ((int)t == 1)
+                    var itemType = _subFolder.GetType().InvokeMember("DefaultItemType", System.Reflection.BindingFlags.GetProperty, null, _subFolder, new object[] { });
+                    var _name = _subFolder.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, _subFolder, new object[] { });
+                    if ((int)itemType == 1)
                     {
-                        var fid = _subFolder.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, _subFolder, new object[] { });
-                        la.Add(new OutlookCalendarFolder()
+                        var entryId = _subFolder.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, _subFolder, new object[] { });
+                        folders.Add(new OutlookCalendarFolder()
                         {
-                            Name = string.IsNullOrEmpty(parentName) ? _s.ToString() : parentName + "/" + (_s != null ? _s.ToString() : null),
-                            Id = fid.ToString()
+                            Name = string.IsNullOrEmpty(parentName) ? _name.ToString() : parentName + "/" + (_name != null ? _name.ToString() : null),
+                            Id = entryId.ToString()
                         });
                     }
                     var _subFolders = _subFolder.GetType().InvokeMember(StringResources.GetString(18822), System.Reflection.BindingFlags.GetProperty, null, _subFolder, new object[] { });
-                    if ((int)t == 1 || lvl <= 1)
+                    if ((int)itemType == 1 || level <= 1)
                     {
-                        recGetFolders(la, string.IsNullOrEmpty(parentName) ? _s.ToString() : parentName + "/" + (_s != null ? _s.ToString() : null), _subFolders, lvl + 1);
+                        recGetFolders(folders, string.IsNullOrEmpty(parentName) ? _name.ToString() : parentName + "/" + (_name != null ? _name.ToString() : null), _subFolders, level + 1);
                     }
                     Marshal.ReleaseComObject(_subFolders);
                 }
